@@ -1,5 +1,4 @@
 using FM26Studio.Models;
-using FM26Studio.Workflows;
 
 namespace FM26Studio.Services;
 

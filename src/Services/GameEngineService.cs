@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
 using FM26Studio;
-using FM26Studio.Helpers;
 using System;
 using System.Collections.Concurrent;
 using FM26Studio.Models;

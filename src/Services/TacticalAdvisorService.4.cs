@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FM26Studio.Models;
-using FM26Studio.Database;
 
 namespace FM26Studio.Services
 {

@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using FM26Studio.Models;
-using FM26Studio.Resources;
 using FM26Studio.Services;
 
 namespace FM26Studio.Views

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using FM26Studio.Helpers;
 using FM26Studio.Models;
 using FM26Studio.Services;
 using Image = System.Windows.Controls.Image;

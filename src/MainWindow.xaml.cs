@@ -311,7 +311,22 @@ namespace FM26Studio
             // return and in finally.
             BtnLoadGame.IsEnabled = false;
 
-            bool attached = _engine.Attach("fm", 0);
+            // With more than one game running, the user picks the one Attach gets.
+            var games = System.Diagnostics.Process.GetProcessesByName("fm").Select(p => (Proc: p, Version: DetectGameVersion(p))).ToList();
+            int gameIndex = 0;
+            if (games.Count > 1)
+            {
+                var picker = new Views.SelectGameVersionDialog(games) { Owner = this };
+                if (picker.ShowDialog() != true || picker.SelectedOption == null)
+                {
+                    StatusLabel.Text = "Load cancelled.";
+                    BtnLoadGame.IsEnabled = true;
+                    return;
+                }
+                gameIndex = games.FindIndex(g => g.Proc.Id == picker.SelectedOption.Process.Id);
+            }
+
+            bool attached = _engine.Attach("fm", gameIndex);
             if (!attached)
             {
                 MessageBox.Show(
@@ -324,6 +339,7 @@ namespace FM26Studio
                 return;
             }
 
+            _engine.Version = games[gameIndex].Version;
             StatusLabel.Text = $"Attached to Football Manager 26 (PID {_engine.ProcessId}). Loading entities...";
             ScanProgress.Visibility = Visibility.Visible;
 
@@ -1390,6 +1406,22 @@ namespace FM26Studio
             else
             {
                 MessageBox.Show("Football Manager process ('fm') not running or found.");
+            }
+        }
+
+        /// <summary>
+        /// The version is told by the major file version of the game's executable; anything else is
+        /// taken as the version whose offsets the services use.
+        /// </summary>
+        private static GameVersion DetectGameVersion(System.Diagnostics.Process process)
+        {
+            try
+            {
+                return Enum.TryParse($"FM{process.MainModule?.FileVersionInfo.FileMajorVersion}", out GameVersion version) ? version : GameVersion.FM26;
+            }
+            catch (Exception)
+            {
+                return GameVersion.FM26;
             }
         }
 

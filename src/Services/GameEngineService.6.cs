@@ -797,7 +797,8 @@ namespace FM26Studio.Services
 
         public bool SaveNationAgreements(Nation nation)
         {
-            return true;
+            if (!IsAttached) return false;
+            return NationMemory.SaveNationAgreements(nation);
         }
 
         public bool SaveNationTransferValues(Nation nation)

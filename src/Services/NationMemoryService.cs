@@ -648,6 +648,9 @@ namespace FM26Studio.Services
         public ObservableCollection<NationAgreement> ReadNationAgreements(nint nationBasePtr, string nationName = "", uint uid = 0)
         {
             var agreements = new ObservableCollection<NationAgreement>();
+            if (nationBasePtr == IntPtr.Zero) return agreements;
+            ParseForeignRulesVector(nationBasePtr + Nation.Offsets.NationsTreatedAsEUVector, "Treated as EU", agreements);
+            ParseForeignRulesVector(nationBasePtr + Nation.Offsets.NationsTreatedAsNonForeignVector, "Treated as Non-Foreign", agreements);
             return agreements;
         }
 
@@ -740,9 +743,73 @@ namespace FM26Studio.Services
             }
         }
 
+        /// <summary>
+        /// Rewrites the two foreign-rules vectors that ReadNationAgreements parses: which entries
+        /// each lists, in order, and each entry's dates. An entry is a game object, so only rules
+        /// read from the game can be listed, and a vector cannot grow past the entries it held.
+        /// Returns false, writing nothing, when a rule has no entry or does not fit.
+        /// </summary>
         public bool SaveNationAgreements(Nation nation)
         {
+            if (nation == null || nation.BasePointer == IntPtr.Zero) return false;
+            var eu = nation.Agreements.Where(a => a.Category == "Treated as EU").ToList();
+            var nonForeign = nation.Agreements.Where(a => a.Category != "Treated as EU").ToList();
+            nint euVec = nation.BasePointer + Nation.Offsets.NationsTreatedAsEUVector;
+            nint nonForeignVec = nation.BasePointer + Nation.Offsets.NationsTreatedAsNonForeignVector;
+
+            if (nation.Agreements.Any(a => a.BasePointer == IntPtr.Zero)) return false;
+            if (eu.Count > ForeignRulesSlots(euVec) || nonForeign.Count > ForeignRulesSlots(nonForeignVec)) return false;
+
+            WriteForeignRulesVector(euVec, eu);
+            WriteForeignRulesVector(nonForeignVec, nonForeign);
             return true;
+        }
+
+        // Entries a vector holds, under the same checks as ParseForeignRulesVector.
+        private int ForeignRulesSlots(nint vecPtr)
+        {
+            ulong head = _memory.ReadU64(vecPtr);
+            ulong tail = _memory.ReadU64(vecPtr + 0x8);
+            if (!IsCanonical(head) || tail < head || (tail - head) > 0x4000) return 0;
+            return (int)(tail - head) / 8;
+        }
+
+        private void WriteForeignRulesVector(nint vecPtr, List<NationAgreement> items)
+        {
+            ulong head = _memory.ReadU64(vecPtr);
+            if (!IsCanonical(head)) return;
+            for (int i = 0; i < items.Count; i++)
+            {
+                nint e = items[i].BasePointer;
+                _memory.WriteU64((nint)(head + (ulong)i * 8UL), (ulong)e);
+                WriteAgreementDate(e + 0x28, items[i].StartDate, false);
+                WriteAgreementDate(e + 0x2C, items[i].EndDate, true);
+            }
+            _memory.WriteU64(vecPtr + 0x8, head + (ulong)items.Count * 8UL);
+        }
+
+        private void WriteAgreementDate(nint addr, string text, bool isEnd)
+        {
+            uint raw = _memory.ReadU32(addr);
+            string current = isEnd && (raw == 0 || raw == 0xFFFFFFFF) ? "Indefinite" : FormatAgreementDate(raw);
+            // A date shown unchanged keeps its stored form.
+            if (current == text) return;
+            uint? value = ParseAgreementDate(text);
+            if (value.HasValue) _memory.WriteU32(addr, value.Value);
+        }
+
+        /// <summary>
+        /// The inverse of FormatAgreementDate: "dd/MM/yyyy" packs as year, day, month; a bare year
+        /// is stored as itself; "-" and "Indefinite" as 0. Other text gives null (not written).
+        /// </summary>
+        private static uint? ParseAgreementDate(string text)
+        {
+            if (text == "-" || text == "Indefinite") return 0;
+            var parts = text.Split('/');
+            if (parts.Length == 3 && uint.TryParse(parts[0], out uint day) && uint.TryParse(parts[1], out uint month) && uint.TryParse(parts[2], out uint year))
+                return (year << 16) | (day << 8) | month;
+            if (uint.TryParse(text, out uint bareYear)) return bareYear;
+            return null;
         }
 
         private static string GetRegionName(uint regId)

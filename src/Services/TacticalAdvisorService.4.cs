@@ -44,7 +44,7 @@ namespace FM26Studio.Services
             byte fwdC = a.RatingST;
 
             // 1. GOALKEEPERS
-            if (gkR >= 10 || scores.Count == 0)
+            if (gkR >= 10)
             {
                 // Attribute bytes are multiplied by double weights, so every product and sum is
                 // computed in double and cannot wrap.

@@ -45,7 +45,7 @@ namespace FM26Studio.Services
                         // Opposition adjustment
                         if (opposition != null)
                         {
-                            if (opposition.Style == TacticalStyle.HighIntensityHighPress &&
+                            if (opposition.Style == TacticalStyle.Gegenpress &&
                                 (style == TacticalStyle.FluidCounterAttack || style == TacticalStyle.DirectCounterAttack || style == TacticalStyle.RouteOne))
                             {
                                 // A flat +5 is enough to move a counter or direct style ahead of

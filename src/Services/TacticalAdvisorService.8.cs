@@ -154,7 +154,7 @@ public partial class TacticalAdvisorService
         // This takes the first entry in TopRoles that is valid for the slot, so the order of
         // TopRoles decides. If none is valid, it falls back to BestRole even though that role may
         // not suit the slot.
-        var bestSlotRole = a.TopRoles.FirstOrDefault(r => validRoleNames.Any(vr => string.Equals(vr, r.RoleName, StringComparison.OrdinalIgnoreCase))) 
+        var bestSlotRole = a.TopRoles.FirstOrDefault(r => validRoleNames.Any(vr => string.Equals(vr.Replace("-", " "), r.RoleName.Replace("-", " "), StringComparison.OrdinalIgnoreCase))) 
                            ?? a.BestRole;
 
         // With no role at all, the neutral 50 keeps the player comparable instead of scoring zero.

@@ -225,19 +225,6 @@ namespace FM26Studio.Services
         }
     }
 
-    public class OptimalTacticalRecommendation
-    {
-        public string Formation { get; set; } = string.Empty;
-        public TacticalStyle Style { get; set; }
-        public string Reason { get; set; } = string.Empty;
-        public double EffectiveScore { get; set; }
-        public string SquadStrength { get; set; } = string.Empty;
-        public List<PlayerTacticalAnalysis> BestPlayersForRole { get; set; } = new();
-        public List<BestXIPositionSlot> BestElevenRankings { get; set; } = new();
-        public List<BestXIPositionSlot> PureBestElevenRankings { get; set; } = new();
-        public List<BestXIPositionSlot> ControlBestElevenRankings { get; set; } = new();
-    }
-
     public class BestXIPositionSlot
     {
         public string PositionRole { get; set; } = string.Empty;
@@ -252,18 +239,5 @@ namespace FM26Studio.Services
         public PlayerRoleScore? SelectedScore { get; set; }
         public double StyleFitness { get; set; }
         public double BlueprintRoleFitness { get; set; }
-    }
-
-    public class PlayerRoleScore
-    {
-        public Player Player { get; set; } = null!;
-        public double TotalOptimalScore { get; set; }
-        public double ControlOptimalScore { get; set; }
-        public double CaScore { get; set; }
-        /// <summary>
-        /// Returns Player.Ca unchanged, or 0 when Player is null.
-        /// </summary>
-        public double CaScaledTo200 => Player?.Ca ?? 0;
-        public IReadOnlyList<string> Tendencies { get; set; } = Array.Empty<string>();
     }
 }

@@ -99,7 +99,7 @@ namespace FM26Studio.Services
             }
 
             List<string> validRoles = GetValidRolesForSlot(slotName);
-            var validMatches = player.TopRoles.Where(r => validRoles.Any(vr => string.Equals(vr, r.RoleName, StringComparison.OrdinalIgnoreCase))).ToList();
+            var validMatches = player.TopRoles.Where(r => validRoles.Any(vr => string.Equals(vr.Replace("-", " "), r.RoleName.Replace("-", " "), StringComparison.OrdinalIgnoreCase))).ToList();
 
             // Drop the forbidden role as long as other matches remain
             if (!string.IsNullOrEmpty(forbiddenRole))
@@ -290,7 +290,7 @@ namespace FM26Studio.Services
                 if (cleanRole.Contains("Playmaker") || cleanRole.Contains("Ball Playing") || cleanRole.Contains("Inverted") || cleanRole.Contains("Mezzala"))
                     baseFit = Math.Min(96.0, baseFit + 12.0);
             }
-            else if (style == TacticalStyle.GegenpressingHighPress)
+            else if (style == TacticalStyle.Gegenpress)
             {
                 if (cleanRole.Contains("Pressing") || cleanRole.Contains("Ball Winning") || cleanRole.Contains("Box"))
                     baseFit = Math.Min(95.0, baseFit + 12.0);

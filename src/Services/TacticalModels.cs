@@ -226,4 +226,55 @@ namespace FM26Studio.Services
         public List<string> Traits { get; set; } = new();
         public List<string> KeyAttributeNames { get; set; } = new();
     }
+
+    public class OptimalTacticalRecommendation
+    {
+        public string Formation { get; set; } = string.Empty;
+        public TacticalStyle Style { get; set; }
+        public string Reason { get; set; } = string.Empty;
+        public double EffectiveScore { get; set; }
+        public string SquadStrength { get; set; } = string.Empty;
+        public List<PlayerTacticalAnalysis> BestPlayersForRole { get; set; } = new();
+        public List<BestXIPositionSlot> BestElevenRankings { get; set; } = new();
+        public List<BestXIPositionSlot> PureBestElevenRankings { get; set; } = new();
+        public List<BestXIPositionSlot> ControlBestElevenRankings { get; set; } = new();
+        public string PlanType { get; set; } = string.Empty;
+        public string IpFormation { get; set; } = string.Empty;
+        public string OopFormation { get; set; } = string.Empty;
+        public TacticalMentality Mentality { get; set; }
+        public double OverallSynergyScore { get; set; }
+        public List<BestXIPositionSlot> Lineup { get; set; } = new();
+        public List<PlayerTacticalAnalysis> Substitutes { get; set; } = new();
+        public string Rationale { get; set; } = string.Empty;
+        public string CustomStyleName { get; set; } = string.Empty;
+        public string SynergyFormatted => $"{OverallSynergyScore:N0}%";
+        /// <summary>
+        /// The synthesized custom name once PopulateSubsAndRationale has set it, else the
+        /// catalogue name of Style.
+        /// </summary>
+        public string DisplayStyleName => string.IsNullOrEmpty(CustomStyleName) ? TacticalAdvisorService.Instance.GetStyleDefinition(Style).Name : CustomStyleName;
+        public string FormationDisplayShort => Formation.Replace(" (Suggested)", "");
+    }
+
+    public class PlayerRoleScore
+    {
+        public Player Player { get; set; } = null!;
+        public double TotalOptimalScore { get; set; }
+        public double ControlOptimalScore { get; set; }
+        public double CaScore { get; set; }
+        /// <summary>
+        /// Returns Player.Ca unchanged, or 0 when Player is null.
+        /// </summary>
+        public double CaScaledTo200 => Player?.Ca ?? 0;
+        public IReadOnlyList<string> Tendencies { get; set; } = Array.Empty<string>();
+        public string RoleName { get; set; } = string.Empty;
+        public string PositionCategory { get; set; } = string.Empty;
+        public string Duty { get; set; } = string.Empty;
+        public double Score { get; set; }
+        public string KeyAttributesSummary { get; set; } = string.Empty;
+        public List<string> TacticalTraits { get; set; } = new();
+        public string RoleDescription { get; set; } = string.Empty;
+        public string TacticalStyleRationale { get; set; } = string.Empty;
+        public List<RoleAttributeItem> KeyAttributesList { get; set; } = new();
+    }
 }

@@ -265,59 +265,59 @@ namespace FM26Studio.Views
             if (attrData != null && attrData.Length >= 54)
             {
                 // Ball Skills:
-                Attr_Corners.Text        = je(attrData[0x00]);
-                Attr_Crossing.Text       = je(attrData[0x05]);
-                Attr_Dribbling.Text      = je(attrData[0x01]);
-                Attr_Finishing.Text      = je(attrData[0x02]);
-                Attr_FirstTouch.Text     = je(attrData[0x07]);
-                Attr_FreeKicks.Text      = je(attrData[0x33]);
-                Attr_Heading.Text        = je(attrData[0x03]);
-                Attr_LongShots.Text      = je(attrData[0x04]);
-                Attr_LongThrows.Text     = je(attrData[0x09]);
-                Attr_Marking.Text        = je(attrData[0x0B]);
-                Attr_Passing.Text        = je(attrData[0x08]);
-                Attr_PenaltyTaking.Text  = je(attrData[0x0D]);
-                Attr_Tackling.Text       = je(attrData[0x0C]);
-                Attr_Technique.Text      = je(attrData[0x0A]);
+                Attr_Corners.Text        = FormatAbility(attrData[0x00]);
+                Attr_Crossing.Text       = FormatAbility(attrData[0x05]);
+                Attr_Dribbling.Text      = FormatAbility(attrData[0x01]);
+                Attr_Finishing.Text      = FormatAbility(attrData[0x02]);
+                Attr_FirstTouch.Text     = FormatAbility(attrData[0x07]);
+                Attr_FreeKicks.Text      = FormatAbility(attrData[0x33]);
+                Attr_Heading.Text        = FormatAbility(attrData[0x03]);
+                Attr_LongShots.Text      = FormatAbility(attrData[0x04]);
+                Attr_LongThrows.Text     = FormatAbility(attrData[0x09]);
+                Attr_Marking.Text        = FormatAbility(attrData[0x0B]);
+                Attr_Passing.Text        = FormatAbility(attrData[0x08]);
+                Attr_PenaltyTaking.Text  = FormatAbility(attrData[0x0D]);
+                Attr_Tackling.Text       = FormatAbility(attrData[0x0C]);
+                Attr_Technique.Text      = FormatAbility(attrData[0x0A]);
 
                 // Mental (scaled):
-                Attr_Aggression.Text     = je(attrData[0x12]);
-                Attr_Anticipation.Text   = je(attrData[0x08]);
-                Attr_Bravery.Text        = je(attrData[0x13]);
-                Attr_Composure.Text      = je(attrData[0x06]);
-                Attr_Concentration.Text  = je(attrData[0x16]);
-                Attr_Decisions.Text      = je(attrData[0x17]);
-                Attr_Determination.Text  = je(attrData[0x18]);
-                Attr_Flair.Text          = je(attrData[0x1B]);
-                Attr_Leadership.Text     = je(attrData[0x1C]);
-                Attr_OffTheBall.Text     = je(attrData[0x11]);
-                Attr_Positioning.Text    = je(attrData[0x1D]);
-                Attr_Teamwork.Text       = je(attrData[0x2E]);
-                Attr_Vision.Text         = je(attrData[0x17]);
-                Attr_WorkRate.Text       = je(attrData[0x2F]);
+                Attr_Aggression.Text     = FormatAbility(attrData[0x12]);
+                Attr_Anticipation.Text   = FormatAbility(attrData[0x08]);
+                Attr_Bravery.Text        = FormatAbility(attrData[0x13]);
+                Attr_Composure.Text      = FormatAbility(attrData[0x06]);
+                Attr_Concentration.Text  = FormatAbility(attrData[0x16]);
+                Attr_Decisions.Text      = FormatAbility(attrData[0x17]);
+                Attr_Determination.Text  = FormatAbility(attrData[0x18]);
+                Attr_Flair.Text          = FormatAbility(attrData[0x1B]);
+                Attr_Leadership.Text     = FormatAbility(attrData[0x1C]);
+                Attr_OffTheBall.Text     = FormatAbility(attrData[0x11]);
+                Attr_Positioning.Text    = FormatAbility(attrData[0x1D]);
+                Attr_Teamwork.Text       = FormatAbility(attrData[0x2E]);
+                Attr_Vision.Text         = FormatAbility(attrData[0x17]);
+                Attr_WorkRate.Text       = FormatAbility(attrData[0x2F]);
 
                 // Physical (scaled):
-                Attr_Acceleration.Text   = je(attrData[0x22]);
-                Attr_Agility.Text        = je(attrData[0x23]);
-                Attr_Balance.Text        = je(attrData[0x2A]);
-                Attr_JumpingReach.Text   = je(attrData[0x34]);
-                Attr_NaturalFitness.Text = je(attrData[0x24]);
-                Attr_Pace.Text           = je(attrData[0x26]);
-                Attr_Stamina.Text        = je(attrData[0x2C]);
-                Attr_Strength.Text       = je(attrData[0x32]);
+                Attr_Acceleration.Text   = FormatAbility(attrData[0x22]);
+                Attr_Agility.Text        = FormatAbility(attrData[0x23]);
+                Attr_Balance.Text        = FormatAbility(attrData[0x2A]);
+                Attr_JumpingReach.Text   = FormatAbility(attrData[0x34]);
+                Attr_NaturalFitness.Text = FormatAbility(attrData[0x24]);
+                Attr_Pace.Text           = FormatAbility(attrData[0x26]);
+                Attr_Stamina.Text        = FormatAbility(attrData[0x2C]);
+                Attr_Strength.Text       = FormatAbility(attrData[0x32]);
 
                 // Goalkeeping (scaled):
-                Attr_AerialReach.Text    = je(attrData[0x0E]);
-                Attr_CommandOfArea.Text  = je(attrData[0x0F]);
-                Attr_Communication.Text  = je(attrData[0x10]);
-                Attr_Eccentricity.Text   = je(attrData[0x14]);
-                Attr_Handling.Text       = je(attrData[0x15]);
-                Attr_Kicking.Text        = je(attrData[0x1E]);
-                Attr_OneOnOnes.Text      = je(attrData[0x1F]);
-                Attr_Reflexes.Text       = je(attrData[0x20]);
-                Attr_RushingOut.Text     = je(attrData[0x21]);
-                Attr_Punching.Text       = je(attrData[0x28]);
-                Attr_Throwing.Text       = je(attrData[0x29]);
+                Attr_AerialReach.Text    = FormatAbility(attrData[0x0E]);
+                Attr_CommandOfArea.Text  = FormatAbility(attrData[0x0F]);
+                Attr_Communication.Text  = FormatAbility(attrData[0x10]);
+                Attr_Eccentricity.Text   = FormatAbility(attrData[0x14]);
+                Attr_Handling.Text       = FormatAbility(attrData[0x15]);
+                Attr_Kicking.Text        = FormatAbility(attrData[0x1E]);
+                Attr_OneOnOnes.Text      = FormatAbility(attrData[0x1F]);
+                Attr_Reflexes.Text       = FormatAbility(attrData[0x20]);
+                Attr_RushingOut.Text     = FormatAbility(attrData[0x21]);
+                Attr_Punching.Text       = FormatAbility(attrData[0x28]);
+                Attr_Throwing.Text       = FormatAbility(attrData[0x29]);
             }
         }
 

@@ -268,7 +268,7 @@ public partial class StadiumEditorView : UserControl
                         // The box is centred at 0.52 × mainTierY with a height of 1.04 ×
                         // mainTierY, so it stands on the ground. Along any axis whose mainPt
                         // tangent component exceeds 0.5, it is only 5.5 wide instead of 18.
-                        AddBox3D(StadiumModelGroup3D, mainPt.x, mainTierY * 0.52, mainPt.z, System.Math.Abs(mainPt.tx) > 0.5 ? 5.5 : 18.0, mainTierY * 1.04, System.Math.Abs(mainPt.tz) > 0.5 ? 5.5 : 18.0, floodLightMat);
+                        AddBox3D(StadiumModelGroup3D, mainPt.X, mainTierY * 0.52, mainPt.Z, System.Math.Abs(mainPt.Nz) > 0.5 ? 5.5 : 18.0, mainTierY * 1.04, System.Math.Abs(mainPt.Nx) > 0.5 ? 5.5 : 18.0, floodLightMat);
                     }
                 }
 
@@ -438,7 +438,7 @@ public partial class StadiumEditorView : UserControl
             {
                 double af = aS / (double)angSegs;
                 var pt = GetStandSectorPoint(standIdx, af, dist, squaredMode);
-                mesh.Positions.Add(new System.Windows.Media.Media3D.Point3D(pt.x, y, pt.z));
+                mesh.Positions.Add(new System.Windows.Media.Media3D.Point3D(pt.X, y, pt.Z));
                 // V runs from 1 at the inner edge to 0 at the outer edge.
                 mesh.TextureCoordinates.Add(new System.Windows.Point(af * uRepeats, 1.0 - fr));
             }
@@ -475,7 +475,7 @@ public partial class StadiumEditorView : UserControl
             {
                 double af = aS / (double)angSegs;
                 var pt = GetStandSectorPoint(standIdx, af, dist, squaredMode);
-                mesh.Positions.Add(new System.Windows.Media.Media3D.Point3D(pt.x, y, pt.z));
+                mesh.Positions.Add(new System.Windows.Media.Media3D.Point3D(pt.X, y, pt.Z));
                 mesh.TextureCoordinates.Add(new System.Windows.Point(af * uRepeats, vt));
             }
         }

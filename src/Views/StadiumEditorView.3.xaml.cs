@@ -451,25 +451,25 @@ namespace FM26Studio.Views
             nint stadiumAddrObj = _stadium.Address;
             ulong stadiumPtr = (ulong)stadiumAddrObj.ToInt64();
             // The five capacity fields are four bytes apart, from 0x7C to 0x8C.
-            Validate(TxtTotalCapacity.Text, 0x7C, stadiumPtr);
-            Validate(TxtSeatingCapacity.Text, 0x80, stadiumPtr);
-            Validate(TxtUsedCapacity.Text, 0x84, stadiumPtr);
-            Validate(TxtAllSeaterCapacity.Text, 0x88, stadiumPtr);
-            Validate(TxtExpansionCapacity.Text, 0x8C, stadiumPtr);
+            WriteU32FromText(TxtTotalCapacity.Text, 0x7C, _engine.Memory, stadiumPtr);
+            WriteU32FromText(TxtSeatingCapacity.Text, 0x80, _engine.Memory, stadiumPtr);
+            WriteU32FromText(TxtUsedCapacity.Text, 0x84, _engine.Memory, stadiumPtr);
+            WriteU32FromText(TxtAllSeaterCapacity.Text, 0x88, _engine.Memory, stadiumPtr);
+            WriteU32FromText(TxtExpansionCapacity.Text, 0x8C, _engine.Memory, stadiumPtr);
 
             // Pitch sizes are stored as tenths in a 16-bit field, e.g. 105 is written as 1050. The
             // cast truncates any finer fraction.
-            if (double.TryParse(TxtPitchLength.Text.Replace(".", ",").Trim(), out double pitchLen))
+            if (double.TryParse(TxtPitchLength.Text.Trim(), out double pitchLen))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0x98), (ushort)(pitchLen * 10));
-            if (double.TryParse(TxtPitchWidth.Text.Replace(".", ",").Trim(), out double pitchWid))
+            if (double.TryParse(TxtPitchWidth.Text.Trim(), out double pitchWid))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0x9A), (ushort)(pitchWid * 10));
-            if (double.TryParse(TxtMinPitchLength.Text.Replace(".", ",").Trim(), out double minLen))
+            if (double.TryParse(TxtMinPitchLength.Text.Trim(), out double minLen))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0xA0), (ushort)(minLen * 10));
-            if (double.TryParse(TxtMinPitchWidth.Text.Replace(".", ",").Trim(), out double minWid))
+            if (double.TryParse(TxtMinPitchWidth.Text.Trim(), out double minWid))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0xA2), (ushort)(minWid * 10));
-            if (double.TryParse(TxtMaxPitchLength.Text.Replace(".", ",").Trim(), out double maxLen))
+            if (double.TryParse(TxtMaxPitchLength.Text.Trim(), out double maxLen))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0xA4), (ushort)(maxLen * 10));
-            if (double.TryParse(TxtMaxPitchWidth.Text.Replace(".", ",").Trim(), out double maxWid))
+            if (double.TryParse(TxtMaxPitchWidth.Text.Trim(), out double maxWid))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0xA6), (ushort)(maxWid * 10));
 
             // Values outside 0 to 255 fail the byte parse and leave the field unchanged.
@@ -537,20 +537,20 @@ namespace FM26Studio.Views
                         _engine.Memory.WriteU16(sptr + 0xF6, trendiness);
 
                     // Supporter distribution shares are given a range of 0 to 100.
-                    ValidateUint(TxtDistHardcore, 0x0E, 0, 100, stadiumPtr, supporterBase);
-                    ValidateUint(TxtDistCore, 0x0F, 0, 100, stadiumPtr, supporterBase);
-                    ValidateUint(TxtDistFamily, 0x10, 0, 100, stadiumPtr, supporterBase);
-                    ValidateUint(TxtDistFairWeather, 0x11, 0, 100, stadiumPtr, supporterBase);
-                    ValidateUint(TxtDistCorporate, 0x12, 0, 100, stadiumPtr, supporterBase);
-                    ValidateUint(TxtDistCasual, 0x13, 0, 100, stadiumPtr, supporterBase);
+                    WriteClampedByte(TxtDistHardcore, 0x0E, 0, 100, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtDistCore, 0x0F, 0, 100, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtDistFamily, 0x10, 0, 100, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtDistFairWeather, 0x11, 0, 100, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtDistCorporate, 0x12, 0, 100, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtDistCasual, 0x13, 0, 100, _engine.Memory, supporterBase);
 
                     // Supporter attributes are given a range of 1 to 20.
-                    ValidateUint(TxtSuppLoyalty, 0x1C, 1, 20, stadiumPtr, supporterBase);
-                    ValidateUint(TxtSuppPassion, 0x1D, 1, 20, stadiumPtr, supporterBase);
-                    ValidateUint(TxtSuppPatience, 0x1E, 1, 20, stadiumPtr, supporterBase);
-                    ValidateUint(TxtSuppAffluence, 0x1F, 1, 20, stadiumPtr, supporterBase);
-                    ValidateUint(TxtSuppTemperament, 0x20, 1, 20, stadiumPtr, supporterBase);
-                    ValidateUint(TxtSuppExpectations, 0x21, 1, 20, stadiumPtr, supporterBase);
+                    WriteClampedByte(TxtSuppLoyalty, 0x1C, 1, 20, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtSuppPassion, 0x1D, 1, 20, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtSuppPatience, 0x1E, 1, 20, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtSuppAffluence, 0x1F, 1, 20, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtSuppTemperament, 0x20, 1, 20, _engine.Memory, supporterBase);
+                    WriteClampedByte(TxtSuppExpectations, 0x21, 1, 20, _engine.Memory, supporterBase);
                 }
             }
 

@@ -9,7 +9,7 @@ using System.Windows.Media.Media3D;
 
 namespace FM26Studio.Views;
 
-public partial class StadiumEditorView : UserControl, IComponentConnector
+public partial class StadiumEditorView : UserControl
 {
     private static Material CreateHighResExteriorFacadeMaterial(string exteriorStyle, Color primary, Color secondary)
     {
@@ -265,7 +265,7 @@ public partial class StadiumEditorView : UserControl, IComponentConnector
     /// Point and outward normal on stand standIdx, with fAlong running 0 to 1 along it. The oval
     /// bowl uses the stand's angular range; the squared bowl uses eight fixed pieces.
     /// </summary>
-    private static (double x, double z, double nx, double nz) GetStandSectorPoint(int standIdx, double fAlong, double radialDist, bool squaredMode)
+    private static (double X, double Z, double Nx, double Nz) GetStandSectorPoint(int standIdx, double fAlong, double radialDist, bool squaredMode)
     {
         if (!squaredMode)
         {

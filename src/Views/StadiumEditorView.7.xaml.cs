@@ -31,6 +31,7 @@ public partial class StadiumEditorView : UserControl
         double startOut = standHasRoof[prevIdx] ? (standOuters[prevIdx] + myOut) * 0.5 : myOut;
         double endRim = standHasRoof[nextIdx] ? (myRim + standRims[nextIdx]) * 0.5 : myRim;
         double endOut = standHasRoof[nextIdx] ? (myOut + standOuters[nextIdx]) * 0.5 : myOut;
+        (double rim, double outer) InterpolateRim(double u) => InterpolateRimOut(u, startRim, myRim, endRim, startOut, myOut, endOut);
 
         // This is the inner (pitch-side) edge distance of the roof. The slab, front fascia, flood
         // rod, trusses and stilts are all placed relative to it, so changing it moves them

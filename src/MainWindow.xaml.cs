@@ -1417,7 +1417,7 @@ namespace FM26Studio
         {
             try
             {
-                return Enum.TryParse($"FM{process.MainModule?.FileVersionInfo.FileMajorVersion}", out GameVersion version) ? version : GameVersion.FM26;
+                return Enum.TryParse($"FM{process.MainModule?.FileVersionInfo.FileMajorPart}", out GameVersion version) ? version : GameVersion.FM26;
             }
             catch (Exception)
             {

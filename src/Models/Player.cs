@@ -150,10 +150,11 @@ public class Player
     public ushort    Pa           { get; set; }
 
     /// <summary>
-    /// These are aliases; they always reflect Ca and Pa.
+    /// These are aliases; they always reflect Ca and Pa. Nullable because the tactical advisor
+    /// treats an ability as possibly unknown.
     /// </summary>
-    public ushort    CurrentAbility   => Ca;
-    public ushort    PotentialAbility => Pa;
+    public int?      CurrentAbility   => Ca;
+    public int?      PotentialAbility => Pa;
     public int       Age          { get; set; }
 
     public uint      AskingPrice   { get; set; }
@@ -220,6 +221,16 @@ public class Player
     /// </summary>
     public string    BasePointerHex => $"0x{BasePointer.ToInt64():X}";
 
+    /// <summary>
+    /// First and last name; the display Name when no last name was read.
+    /// </summary>
+    public string    FullName => !string.IsNullOrEmpty(LastName) ? $"{FirstName} {LastName}".Trim() : Name;
+
+    /// <summary>
+    /// Set by the player scan when the player's club is the human manager's club.
+    /// </summary>
+    public bool      IsCurrentClubPlayer { get; set; }
+
     // ------------------------------------------------------------------------
     // Additional profile fields
     // ------------------------------------------------------------------------
@@ -271,6 +282,15 @@ public class Player
     public string ActualRatingDisplay => ActualRating > 0 ? $"{ActualRating:N2}" : "-";
     public double PotentialRating => Pa > 0 ? Math.Round((double)Pa / 200.0 * 100.0, 2) : 0;
     public string PotentialRatingDisplay => PotentialRating > 0 ? $"{PotentialRating:N2}" : "-";
+
+    // Offsets as the search filters read them (SearchFilterViewModel.cs:765, 728).
+    public byte Pace    => ReadScaledAttribute(389);
+    public byte Passing => ReadScaledAttribute(358);
+
+    // A position counts at the same rating of 15 that ResolvePositionsString lists: D (C) at
+    // 339, and DM, M (L), M (C), M (R) at 341-344.
+    public bool IsCentreBack => ReadRawAttribute(339) >= 15;
+    public bool IsMidfielder => Enumerable.Range(341, 4).Any(o => ReadRawAttribute(o) >= 15);
 
     public string ResolvePositionsString()
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using FM26Studio.Core;
+using FM26Studio.Models;
 
 namespace FM26Studio.Services
 {
@@ -32,6 +32,11 @@ namespace FM26Studio.Services
         public nint CurrentDbtRecord { get; set; }
         public nint CachedHumanStaffBase { get; set; }
 
+        /// <summary>
+        /// The version of the attached game, as Load Game detected or the user chose it.
+        /// </summary>
+        public GameVersion Version { get; set; } = GameVersion.FM26;
+
         public GameEngineService()
         {
             Instance = this;
@@ -55,31 +60,8 @@ namespace FM26Studio.Services
             ProcessId = pid;
             CurrentDbtRecord = IntPtr.Zero;
             CachedHumanStaffBase = IntPtr.Zero;
-            ModuleBase = FindModuleBase(pid, GameModuleName);
+            ModuleBase = RefereeMemory.GetModuleBaseAddress(GameModuleName);
             return true;
-        }
-
-        private static nint FindModuleBase(int pid, string moduleName)
-        {
-            // TH32CS_SNAPMODULE | TH32CS_SNAPMODULE32
-            var snap = NativeMethods.CreateToolhelp32Snapshot(0x18, pid);
-            if (snap == IntPtr.Zero || snap == new IntPtr(-1)) return IntPtr.Zero;
-            try
-            {
-                var me = new NativeMethods.MODULEENTRY32 { dwSize = (uint)Marshal.SizeOf<NativeMethods.MODULEENTRY32>() };
-                if (!NativeMethods.Module32First(snap, ref me)) return IntPtr.Zero;
-                do
-                {
-                    if (me.szModule.Equals(moduleName, StringComparison.OrdinalIgnoreCase))
-                        return me.modBaseAddr;
-                }
-                while (NativeMethods.Module32Next(snap, ref me));
-                return IntPtr.Zero;
-            }
-            finally
-            {
-                NativeMethods.CloseHandle(snap);
-            }
         }
     }
 }

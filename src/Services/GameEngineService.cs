@@ -636,7 +636,8 @@ namespace FM26Studio.Services
                 if (!IsAttached || sponsorPtr == IntPtr.Zero) return false;
                 try
                 {
-                    return Memory.WriteBytes(sponsorPtr + 0x08, System.BitConverter.GetBytes(newValue));
+                    // 4 bytes: ReadClubSponsors reads the value as an Int32 at +0x08.
+                    return Memory.WriteBytes(sponsorPtr + 0x08, System.BitConverter.GetBytes((int)newValue));
                 }
                 catch { return false; }
             }

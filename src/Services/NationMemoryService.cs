@@ -756,28 +756,31 @@ namespace FM26Studio.Services
             var nonForeign = nation.Agreements.Where(a => a.Category != "Treated as EU").ToList();
             nint euVec = nation.BasePointer + Nation.Offsets.NationsTreatedAsEUVector;
             nint nonForeignVec = nation.BasePointer + Nation.Offsets.NationsTreatedAsNonForeignVector;
+            int euSlots = ForeignRulesSlots(euVec);
+            int nonForeignSlots = ForeignRulesSlots(nonForeignVec);
 
             if (nation.Agreements.Any(a => a.BasePointer == IntPtr.Zero)) return false;
-            if (eu.Count > ForeignRulesSlots(euVec) || nonForeign.Count > ForeignRulesSlots(nonForeignVec)) return false;
+            if (eu.Count > Math.Max(euSlots, 0) || nonForeign.Count > Math.Max(nonForeignSlots, 0)) return false;
 
-            WriteForeignRulesVector(euVec, eu);
-            WriteForeignRulesVector(nonForeignVec, nonForeign);
+            if (euSlots >= 0) WriteForeignRulesVector(euVec, eu);
+            if (nonForeignSlots >= 0) WriteForeignRulesVector(nonForeignVec, nonForeign);
             return true;
         }
 
-        // Entries a vector holds, under the same checks as ParseForeignRulesVector.
+        // Entries a vector holds, or -1 where ParseForeignRulesVector would not read it (then it
+        // is left untouched).
         private int ForeignRulesSlots(nint vecPtr)
         {
             ulong head = _memory.ReadU64(vecPtr);
             ulong tail = _memory.ReadU64(vecPtr + 0x8);
-            if (!IsCanonical(head) || tail < head || (tail - head) > 0x4000) return 0;
-            return (int)(tail - head) / 8;
+            if (!IsCanonical(head) || tail < head || (tail - head) > 0x4000) return -1;
+            int count = (int)(tail - head) / 8;
+            return count > 200 ? -1 : count;
         }
 
         private void WriteForeignRulesVector(nint vecPtr, List<NationAgreement> items)
         {
             ulong head = _memory.ReadU64(vecPtr);
-            if (!IsCanonical(head)) return;
             for (int i = 0; i < items.Count; i++)
             {
                 nint e = items[i].BasePointer;

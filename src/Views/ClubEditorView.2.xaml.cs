@@ -99,6 +99,12 @@ namespace FM26Studio.Views
             {
                 return;
             }
+            // A contract without a readable expiry date is left alone.
+            WriteSquadContractExpiry(contract =>
+            {
+                var expiry = FmDateHelper.ToDateTime(_engine.Memory.ReadU32(contract + OffsetContractExpiry));
+                return expiry.HasValue ? FmDateHelper.ToFmDate(expiry.Value.AddYears(3)) : 0;
+            });
             RegisterUnsavedChange("Renew Contracts");
         }
 
@@ -108,6 +114,12 @@ namespace FM26Studio.Views
             {
                 return;
             }
+            // The expiry moves back to the day the contract started, which has always passed.
+            WriteSquadContractExpiry(contract =>
+            {
+                uint started = _engine.Memory.ReadU32(contract + OffsetContractStarted);
+                return FmDateHelper.ToDateTime(started).HasValue ? started : 0;
+            });
             RegisterUnsavedChange("Release Contracts");
         }
 

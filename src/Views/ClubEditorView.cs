@@ -23,9 +23,9 @@ public partial class ClubEditorView : UserControl
     private void BtnScoutOpponent_Click(object sender, RoutedEventArgs e)
     {
         var selectableOpponents = MainWindow.Instance?.CachedClubs != null
-            ? MainWindow.Instance.CachedClubs.Where(c => !string.IsNullOrWhiteSpace(c.Name))
-                                             .OrderBy(c => c.Name)
-                                             .Select(c => new NamedEntity { Id = c.Id, Name = c.Name })
+            ? MainWindow.Instance.CachedClubs.Where(c => !string.IsNullOrWhiteSpace(c.ClubName))
+                                             .OrderBy(c => c.ClubName)
+                                             .Select(c => new NamedEntity(c.Uid, c.ClubName))
                                              .ToList()
             : new List<NamedEntity>();
 
@@ -37,7 +37,7 @@ public partial class ClubEditorView : UserControl
                 .Select(p => p.Club)
                 .Distinct()
                 .OrderBy(n => n)
-                .Select(name => new NamedEntity { Id = 0, Name = name })
+                .Select(name => new NamedEntity(0, name))
                 .ToList();
         }
 

@@ -47,7 +47,7 @@ namespace FM26Studio.Views
 
             if (ViewModel.IsPlayerSelected)
             {
-                // Category names must match the entries in Categories exactly; an unmatched name
+                // Category names must match the entries in AvailableCategories exactly; an unmatched name
                 // collapses every page in the container.
                 PlayerGeneralView.Visibility = ViewModel.SelectedCategory == "General" ? Visibility.Visible : Visibility.Collapsed;
                 PlayerContractView.Visibility = ViewModel.SelectedCategory == "Contract" ? Visibility.Visible : Visibility.Collapsed;

@@ -23,6 +23,10 @@ public partial class PlayerEditorView : UserControl
                 return;
             }
 
+            // Older games lay the player out otherwise: their own loaders read them.
+            if (_engine.Version == GameVersion.FM23) { LoadDataFromMemoryFM23(); return; }
+            if (_engine.Version == GameVersion.FM17) { LoadDataFromMemoryFM17(); return; }
+
             // Runs first so that the name, city, height, caps and foot values read from _player
             // below are filled for this record.
             _engine.HydratePlayerPersonalDetails(_player);
@@ -750,5 +754,164 @@ public partial class PlayerEditorView : UserControl
                     }
                 }
             }
+    }
+
+    /// <summary>The player's contract record, resolved as the club editor resolves it.</summary>
+    private nint GetContractPointer(nint basePtr) => _engine.ResolvePlayerContract(basePtr, _player.StructShift);
+
+    private void LoadSpokenLanguages(nint detailsPtr)
+    {
+            _playerLanguages.Clear();
+            if (!_engine.IsAttached) return;
+
+            foreach (var lang in _engine.ReadSpokenLanguages(detailsPtr))
+            {
+                _playerLanguages.Add(lang);
+            }
+    }
+
+    private void UpdateFreezeVisuals(bool isFrozen)
+    {
+            BadgeFrozen.Visibility = isFrozen ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// Writes every editable field back to the place LoadDataFromMemory read it from.
+    /// </summary>
+    private void BtnSave_Click(object sender, RoutedEventArgs e)
+    {
+            if (_player.BasePointer == 0 || !_engine.IsAttached) return;
+
+            nint basePtr = _player.BasePointer;
+            nint detailsPtr = basePtr + 648;
+            // Names, city, caps and goals were read by HydratePlayerPersonalDetails through the
+            // shifted block.
+            nint shiftedBase = basePtr + _player.StructShift;
+            var mem = _engine.Memory;
+
+            // ── Basic Info ──
+            if (ushort.TryParse(TxtCA.Text, out ushort ca)) mem.WriteU16(basePtr + 612, ca);
+            if (ushort.TryParse(TxtPA.Text, out ushort pa)) mem.WriteU16(basePtr + 614, pa);
+            if (int.TryParse(TxtAge.Text, out int age) && age > 0) mem.WriteU16(basePtr + 786, (ushort)(2026 - age));
+            if (short.TryParse(TxtCurrentRep.Text, out short curRep)) mem.WriteS16(basePtr + 608, curRep);
+            if (short.TryParse(TxtHomeRep.Text, out short homeRep)) mem.WriteS16(basePtr + 606, homeRep);
+            if (short.TryParse(TxtWorldRep.Text, out short worldRep)) mem.WriteS16(basePtr + 610, worldRep);
+
+            byte nonEuFlags = mem.ReadU8(basePtr + 632);
+            if (ChkNonEuItaly.IsChecked == true) nonEuFlags |= 0x08;
+            else nonEuFlags &= unchecked((byte)~0x08);
+            mem.WriteU8(basePtr + 632, nonEuFlags);
+
+            mem.WriteSubObjectString(mem.ReadU64(shiftedBase + 728), TxtFirstName.Text);
+            mem.WriteSubObjectString(mem.ReadU64(shiftedBase + 736), TxtLastName.Text);
+            mem.WriteSubObjectString(mem.ReadU64(shiftedBase + 712), TxtCommonName.Text);
+
+            // Nationalities and city the same way StaffEditorView.BtnSave_Click writes them.
+            if (_selectedNationId > 0)
+            {
+                ulong nationEntity = _engine.FindNationEntityPointer((uint)_selectedNationId);
+                if (nationEntity >= 0x10000 && nationEntity <= 0x7FFFFFFFFFFF)
+                    mem.WriteU64(detailsPtr + 104, nationEntity);
+            }
+            if (_selectedSecondaryNationId > 0 && _selectedSecondaryNationId != 0xFFFFFFFFUL)
+            {
+                _engine.SaveSecondaryNationality(detailsPtr, (uint)_selectedSecondaryNationId);
+            }
+            if (_selectedCityId > 0)
+            {
+                ulong cityEntity = _engine.FindCityEntityPointer((uint)_selectedCityId);
+                if (cityEntity >= 0x10000 && cityEntity <= 0x7FFFFFFFFFFF)
+                    mem.WriteU64(shiftedBase + 648 + 128, cityEntity);
+            }
+
+            if (DpBirthDate.SelectedDate.HasValue) mem.WriteU32(detailsPtr + 136, FmDateHelper.ToFmDate(DpBirthDate.SelectedDate.Value));
+            if (ushort.TryParse(TxtHeight.Text, out ushort height)) mem.WriteU16(basePtr + 558, height);
+            if (byte.TryParse(TxtCaps.Text, out byte caps)) mem.WriteU8(shiftedBase + 648 + 308, caps);
+            if (byte.TryParse(TxtGoals.Text, out byte goals)) mem.WriteU8(shiftedBase + 648 + 310, goals);
+            if (DpJoinedTeam.SelectedDate.HasValue) mem.WriteU32(detailsPtr + 284, FmDateHelper.ToFmDate(DpJoinedTeam.SelectedDate.Value));
+            if (DpMovedNation.SelectedDate.HasValue) mem.WriteU32(detailsPtr + 288, FmDateHelper.ToFmDate(DpMovedNation.SelectedDate.Value));
+
+            ulong pDetailsPtr = mem.ReadU64(detailsPtr + 120);
+            if (pDetailsPtr >= 0x10000 && pDetailsPtr <= 0x00007FFFFFFFFFFFUL && sbyte.TryParse(TxtPreferredNumber.Text, out sbyte prefNum))
+            {
+                mem.WriteU8((nint)pDetailsPtr + 72, (byte)prefNum);
+            }
+
+            if (CboBodyType.SelectedValue is byte bodyType) mem.WriteU8(basePtr + 560, bodyType);
+            if (CboEthnicity.SelectedValue is byte ethnicity) mem.WriteU8(detailsPtr + 141, ethnicity);
+            if (CboHairColour.SelectedValue is byte hairColour) mem.WriteU8(detailsPtr + 142, hairColour);
+            if (CboHairLength.SelectedValue is byte hairLength) mem.WriteU8(detailsPtr + 143, hairLength);
+            if (CboSkinTone.SelectedValue is byte skinTone) mem.WriteU8(detailsPtr + 144, skinTone);
+
+            // ── Physical ──
+            if (ushort.TryParse(TxtCondition.Text, out ushort cond)) mem.WriteU16(basePtr + 600, cond);
+            if (ushort.TryParse(TxtSharpness.Text, out ushort sharp)) mem.WriteU16(basePtr + 604, sharp);
+            if (short.TryParse(TxtJadedness.Text, out short jad)) mem.WriteS16(basePtr + 602, jad);
+            if (byte.TryParse(TxtMorale.Text, out byte morale)) mem.WriteU8(basePtr + 620, morale);
+
+            // ── Contract ──
+            // The load shows 0xFFFFFFFF as 0; like the release clause, an entered 0 goes back as
+            // 0xFFFFFFFF.
+            static uint ZeroAsNone(uint v) => v == 0 ? uint.MaxValue : v;
+            nint contractPtr = GetContractPointer(basePtr);
+            if (contractPtr != nint.Zero)
+            {
+                if (uint.TryParse(TxtWage.Text.Replace(",", "").Trim(), out uint wage)) mem.WriteU32(contractPtr + 0x20, wage);
+                if (uint.TryParse(TxtLoyaltyBonus.Text.Replace(",", "").Trim(), out uint lb)) mem.WriteU32(contractPtr + 0x38, lb);
+                if (DpContractStarted.SelectedDate.HasValue) mem.WriteU32(contractPtr + 0x44, FmDateHelper.ToFmDate(DpContractStarted.SelectedDate.Value));
+                if (DpContractExpiry.SelectedDate.HasValue) mem.WriteU32(contractPtr + 0x48, FmDateHelper.ToFmDate(DpContractExpiry.SelectedDate.Value));
+                if (DpContractSigned.SelectedDate.HasValue) mem.WriteU32(contractPtr + 0x4C, FmDateHelper.ToFmDate(DpContractSigned.SelectedDate.Value));
+                if (sbyte.TryParse(TxtHappiness.Text, out sbyte hap)) mem.WriteU8(contractPtr + 0x5A, (byte)hap);
+                if (CboPlayingTime.SelectedValue is byte ptimeRole) mem.WriteU8(contractPtr + 0x54, ptimeRole);
+                if (CboFuturePlayingTime.SelectedValue is byte futureRole) mem.WriteU8(contractPtr + 0xB8, futureRole);
+                if (ushort.TryParse(TxtFuturePlayingTimeYear.Text, out ushort futureYear)) mem.WriteU16(contractPtr + 0xBC, futureYear);
+                if (byte.TryParse(TxtTransferOfferOptions.Text, out byte transferOptions)) mem.WriteU8(contractPtr + 0x5E, transferOptions);
+                if (CboTransferActivity.SelectedValue is uint activity) mem.WriteU32(contractPtr + 0x228, activity);
+                if (uint.TryParse(TxtFutureTransferClubId.Text, out uint futureClubId)) mem.WriteU32(contractPtr + 0x22C, ZeroAsNone(futureClubId));
+                if (uint.TryParse(TxtFutureTransferStatus.Text, out uint transferStatus)) mem.WriteU32(contractPtr + 0x224, ZeroAsNone(transferStatus));
+                if (sbyte.TryParse(TxtPlayingTimeHappiness.Text, out sbyte ptimeHap)) mem.WriteU8(contractPtr + 92, (byte)ptimeHap);
+                if (byte.TryParse(TxtSquadNumber.Text, out byte squadNum)) mem.WriteU8(contractPtr + 93, squadNum);
+                if (uint.TryParse(TxtAgentFees.Text.Replace(",", "").Trim(), out uint agentFees)) mem.WriteU32(contractPtr + 0xAC, ZeroAsNone(agentFees));
+
+                // Only the four shown bits change; the others are kept.
+                byte transferFlags = mem.ReadU8(contractPtr + 87);
+                transferFlags &= unchecked((byte)~(0x01 | 0x08 | 0x10 | 0x20));
+                if (ChkListed.IsChecked == true) transferFlags |= 0x01;
+                if (ChkListedByRequest.IsChecked == true) transferFlags |= 0x08;
+                if (ChkNotForSale.IsChecked == true) transferFlags |= 0x10;
+                if (ChkSetForRelease.IsChecked == true) transferFlags |= 0x20;
+                mem.WriteU8(contractPtr + 87, transferFlags);
+
+                SaveContractBonusesAndClauses(contractPtr);
+            }
+
+            if (uint.TryParse(TxtAskingPrice.Text.Replace(",", "").Trim(), out uint askingPrice)) mem.WriteU32(basePtr + 0x234, ZeroAsNone(askingPrice));
+
+            // ── Attributes and positions ──
+            foreach (var (tb, rawOff) in _scaledAttributes)
+            {
+                // Shown 1-20, stored value*5.
+                if (byte.TryParse(tb.Text, out byte shown)) mem.WriteU8(basePtr + rawOff, (byte)(Math.Clamp((int)shown, 1, 20) * 5));
+            }
+            foreach (var (tb, rawOff) in _directAttributes)
+            {
+                if (byte.TryParse(tb.Text, out byte v)) mem.WriteU8(basePtr + rawOff, v);
+            }
+            foreach (var (tb, rawOff) in _positions)
+            {
+                if (byte.TryParse(tb.Text, out byte v)) mem.WriteU8(basePtr + rawOff, v);
+            }
+
+            SavePlayerTraitsToMemory(detailsPtr);
+
+            foreach (var lang in _playerLanguages)
+            {
+                _engine.SaveSpokenLanguage(lang.EntryAddress, lang.Proficiency);
+            }
+
+            SavePlayerRelationshipsToMemory(detailsPtr);
+
+            ClearUnsavedChanges();
+            MessageBox.Show("Player changes saved successfully to game memory!", "FM26 Studio", MessageBoxButton.OK, MessageBoxImage.Information);
     }
 }

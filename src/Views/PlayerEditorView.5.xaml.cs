@@ -44,4 +44,41 @@ public partial class PlayerEditorView : UserControl
         int quadrant = System.Math.Clamp((value + 4) / 5, 1, 20);
         return quadrant.ToString();
     }
+
+    private TextBox[] PitchPositionBoxes => new[] { Pos_GK, Pos_DL, Pos_DC, Pos_DR, Pos_WBL, Pos_WBR, Pos_DM, Pos_ML, Pos_MC, Pos_MR, Pos_AML, Pos_AMC, Pos_AMR, Pos_ST };
+
+    /// <summary>
+    /// Repaints the pitch whenever a position box changes. Runs before RegisterAttributeMaps, so
+    /// the boxes are listed here rather than taken from _positions.
+    /// </summary>
+    private void WirePitchPositionSync()
+    {
+        foreach (var box in PitchPositionBoxes)
+        {
+            box.TextChanged += (s, e) => UpdatePitchMarkers();
+        }
+    }
+
+    /// <summary>
+    /// The position boxes sit on the pitch and are the markers: each is filled by its 1-20
+    /// rating band and outlined when the position counts as played (15 or more, the threshold
+    /// Player.ResolvePositionsString lists).
+    /// </summary>
+    private void UpdatePitchMarkers()
+    {
+        foreach (var box in PitchPositionBoxes)
+        {
+            byte.TryParse(box.Text, out byte rating);
+            box.Background = rating switch
+            {
+                >= 18 => PitchNaturalBrush,
+                >= 15 => PitchAccomplishedBrush,
+                >= 12 => PitchCompetentBrush,
+                >= 9 => PitchUnconvincingBrush,
+                >= 5 => PitchAwkwardBrush,
+                _ => PitchIneffectiveBrush
+            };
+            box.BorderBrush = rating >= 15 ? PitchActiveBorderBrush : PitchGhostBorderBrush;
+        }
+    }
 }

@@ -106,7 +106,11 @@ namespace FM26Studio.Views
             }
         }
 
-        private void UpdateCapacityTierDisplay(uint totalCapacity) { }
+        private void UpdateCapacityTierDisplay(uint totalCapacity)
+        {
+            if (TxtGenBadgeCapacity != null) TxtGenBadgeCapacity.Text = totalCapacity.ToString("N0");
+            if (TxtGenBadgeTierTitle != null) TxtGenBadgeTierTitle.Text = GetFm26PrefabCapBracket(totalCapacity);
+        }
 
         // ── Interactive Stand Cards Row Handlers ──
 
@@ -458,7 +462,8 @@ namespace FM26Studio.Views
             WriteU32FromText(TxtExpansionCapacity.Text, 0x8C, _engine.Memory, stadiumPtr);
 
             // Pitch sizes are stored as tenths in a 16-bit field, e.g. 105 is written as 1050. The
-            // cast truncates any finer fraction.
+            // cast truncates any finer fraction. The text is parsed in the current culture, the one
+            // LoadStadiumData formats it with.
             if (double.TryParse(TxtPitchLength.Text.Trim(), out double pitchLen))
                 _engine.Memory.WriteU16((nint)(stadiumPtr + 0x98), (ushort)(pitchLen * 10));
             if (double.TryParse(TxtPitchWidth.Text.Trim(), out double pitchWid))

@@ -394,6 +394,27 @@ public partial class StadiumEditorView : UserControl
 
     private void RenderProceduralStadium()
     {
+        EnsureStand3DSpecsInitialized();
+        // Same clamp and fallbacks as BtnApplyGeneratedStadium_Click and the package export.
+        uint totalCap = (uint)Math.Clamp(SliderGenCapacity?.Value ?? 25000, 2000, 120000);
+        string era = (CbGenEra?.SelectedItem as ComboBoxItem)?.Tag as string ?? "2010_Present";
+        string roof = (CbGenRoof?.SelectedItem as ComboBoxItem)?.Tag as string ?? "FullCanopy";
+        string corners = (CbGenCorners?.SelectedItem as ComboBoxItem)?.Tag as string ?? "Curved";
+        string exterior = (CbGenExterior?.SelectedItem as ComboBoxItem)?.Tag as string ?? "GlassPromenade";
+        string roofMaterial = (CbGenRoofMaterial?.SelectedItem as ComboBoxItem)?.Tag as string ?? "PTFEMembrane";
+        bool massiveEnd = ChkGenMassiveEnd?.IsChecked == true;
+
+        BuildHighDetail3DStadium(totalCap, _stand3DSpecs.Max(s => s.ActualTiers), era, corners, roof, exterior, roofMaterial);
+
+        UpdateCapacityTierDisplay(totalCap);
+        if (TxtGenPrefabCode != null) TxtGenPrefabCode.Text = $"{GetFm26PrefabCapBracket(totalCap)}_{era}";
+        // The split and the compass names follow the summary BtnApplyGeneratedStadium_Click shows.
+        var (p1, p2, p3, p4, p5, p6, p7, p8) = Compute8StandCapacities(totalCap, corners, massiveEnd);
+        if (TxtGenStatNorth != null) TxtGenStatNorth.Text = $"North: {p1:N0}";
+        if (TxtGenStatEast != null) TxtGenStatEast.Text = $"East: {p5:N0}";
+        if (TxtGenStatSouth != null) TxtGenStatSouth.Text = $"South: {p7:N0}";
+        if (TxtGenStatWest != null) TxtGenStatWest.Text = $"West: {p3:N0}";
+        if (TxtGenStatCorners != null) TxtGenStatCorners.Text = $"Corners: {p2 + p4 + p6 + p8:N0}";
     }
 
     private static Material CreateHighResPitchMaterial()

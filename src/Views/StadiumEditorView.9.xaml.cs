@@ -285,11 +285,16 @@ namespace FM26Studio.Views
         public void InitializeComponent()
         {
             // Header
+            BtnSaveStadium.Content = "Save";
             BtnGoToClub.Click += BtnGoToClub_Click;
             BtnSaveStadium.Click += BtnSaveStadium_Click;
             var header = LayoutRow(TxtStadiumHeaderName, BtnGoToClub, BtnSaveStadium);
 
             // Navigation
+            RbNavOverview.Content = "Overview";
+            RbNavStands.Content = "Stands";
+            RbNavLayout.Content = "Layout";
+            RbNavGenerator.Content = "3D Generator";
             foreach (var rb in new[] { RbNavOverview, RbNavStands, RbNavLayout, RbNavGenerator })
                 rb.Checked += NavRadioButton_Checked;
             var nav = LayoutRow(RbNavOverview, RbNavStands, RbNavLayout, RbNavGenerator);
@@ -355,19 +360,23 @@ namespace FM26Studio.Views
             }
 
             // Stand editor popup
+            BtnPopupClose.Content = "Close";
             BtnPopupClose.Click += BtnPopupClose_Click;
             TxtPopupCapacity.TextChanged += PopupField_Changed;
             TxtPopupCondition.TextChanged += PopupField_Changed;
             TxtPopupAge.TextChanged += PopupField_Changed;
             CheckBox[] popupChecks = { ChkPopupInUse, ChkPopupSeated, ChkPopupHasRoof, ChkPopupRoofSupport, ChkPopupTunnel, ChkPopupTempClosed, ChkPopupUnderConstruction };
+            string[] popupLabels = { "In Use", "Seated", "Roof", "Roof Support", "Tunnel", "Temporarily Closed", "Under Construction" };
+            for (int i = 0; i < popupChecks.Length; i++)
+                popupChecks[i].Content = popupLabels[i];
             foreach (var chk in popupChecks)
             {
                 chk.Checked += PopupCheck_Changed;
                 chk.Unchecked += PopupCheck_Changed;
             }
-            var btnPopupApply = new Button();
+            var btnPopupApply = new Button { Content = "Apply" };
             btnPopupApply.Click += BtnPopupApply_Click;
-            var btnPopupCancel = new Button();
+            var btnPopupCancel = new Button { Content = "Cancel" };
             btnPopupCancel.Click += BtnPopupClose_Click;
             var popupContent = LayoutColumn(TxtPopupStandTitle, TxtPopupStandSubtitle, BtnPopupClose, TxtPopupCapacity, TxtPopupCondition, TxtPopupAge);
             foreach (var chk in popupChecks)
@@ -380,16 +389,19 @@ namespace FM26Studio.Views
             TxtStandCondition.TextChanged += StandInspectorField_Changed;
             TxtStandAge.TextChanged += StandInspectorField_Changed;
             CheckBox[] inspectorChecks = { ChkStandInUse, ChkStandSeated, ChkStandHasTunnel, ChkStandHasRoof, ChkStandHasRoofSupport, ChkStandTempClosed, ChkStandUnderConstruction };
+            string[] inspectorLabels = { "In Use", "Seated", "Tunnel", "Roof", "Roof Support", "Temporarily Closed", "Under Construction" };
+            for (int i = 0; i < inspectorChecks.Length; i++)
+                inspectorChecks[i].Content = inspectorLabels[i];
             foreach (var chk in inspectorChecks)
             {
                 chk.Checked += StandInspectorCheck_Changed;
                 chk.Unchecked += StandInspectorCheck_Changed;
             }
-            var btnMakeAllSeated = new Button();
+            var btnMakeAllSeated = new Button { Content = "Make All Seated" };
             btnMakeAllSeated.Click += BtnMakeAllSeated_Click;
-            var btnAddRoofsToAll = new Button();
+            var btnAddRoofsToAll = new Button { Content = "Add Roofs To All" };
             btnAddRoofsToAll.Click += BtnAddRoofsToAll_Click;
-            var btnMaximizeStandCondition = new Button();
+            var btnMaximizeStandCondition = new Button { Content = "Maximize Condition" };
             btnMaximizeStandCondition.Click += BtnMaximizeStandCondition_Click;
             var inspector = LayoutColumn(TxtCurrentStandTitle, TxtStandCapacity, TxtStandCondition, TxtStandAge);
             foreach (var chk in inspectorChecks)
@@ -401,6 +413,13 @@ namespace FM26Studio.Views
                 cardPanel, photoGrid, pillPanel, StandEditorPopup, inspector));
 
             // Layout page
+            ChkExtinct.Content = "Extinct";
+            ChkIsCovered.Content = "Covered";
+            ChkRetractableRoof.Content = "Retractable Roof";
+            ChkUndersoilHeating.Content = "Undersoil Heating";
+            ChkIsTrainingGround.Content = "Training Ground";
+            ChkDigitalAdHoarding.Content = "Digital Ad Hoarding";
+            ChkNotUsedContinental.Content = "Not Used For Continental";
             LayoutPanel.Children.Add(LayoutColumn(
                 TxtPitchLength, TxtPitchWidth, TxtMinPitchLength, TxtMinPitchWidth, TxtMaxPitchLength, TxtMaxPitchWidth,
                 TxtPitchCondition, CbPitchState, CbPitchType, CbPitchDeterioration, TxtPitchRecovery,
@@ -408,6 +427,32 @@ namespace FM26Studio.Views
                 ChkDigitalAdHoarding, ChkNotUsedContinental));
 
             // Generator page — parameters
+            // The range is set before ValueChanged is wired, so the initial coercion renders
+            // nothing. 2,000-120,000 is the range the generator code clamps to.
+            SliderGenCapacity.Minimum = 2000;
+            SliderGenCapacity.Maximum = 120000;
+            // Items carry the tags the generator code selects and reads by.
+            static void AddTaggedItems(ComboBox cb, params (string Tag, string Label)[] items)
+            {
+                foreach (var (tag, label) in items)
+                    cb.Items.Add(new ComboBoxItem { Content = label, Tag = tag });
+            }
+            AddTaggedItems(CbGenPreset, ("ModernBowl", "Modern Bowl"), ("MetropolisSpire", "Metropolis Spire"), ("ApexDiamond", "Apex Diamond"),
+                ("GrandColosseum", "Grand Colosseum"), ("Cartagonova", "Cartagonova"), ("FortressKop", "Fortress Kop"), ("TitanWrap", "Titan Wrap"),
+                ("ClassicEnglish", "Classic English"), ("AmericanTech", "American Tech"), ("AsymmetricThree", "Asymmetric Three"),
+                ("CommunityGround", "Community Ground"), ("MegaColosseum", "Mega Colosseum"));
+            AddTaggedItems(CbGenExterior, ("GlassPromenade", "Glass Promenade"), ("ArchitecturalRibbing", "Architectural Ribbing"), ("SpiralTowers", "Spiral Towers"),
+                ("DiamondCushions", "Diamond Cushions"), ("ConcreteBalconies", "Concrete Balconies"), ("HeritageBrick", "Heritage Brick"), ("MetallicRibbon", "Metallic Ribbon"));
+            AddTaggedItems(CbGenRoofMaterial, ("PTFEMembrane", "PTFE Membrane"), ("Polycarbonate", "Polycarbonate"), ("MetalTruss", "Metal Truss"), ("PanoramaGlass", "Panorama Glass"));
+            AddTaggedItems(CbGenRoof, ("FullCanopy", "Full Canopy"), ("MainOnly", "Main Stands Only"), ("NoRoof", "No Roof"), ("Dome", "Dome"), ("Custom", "Custom"));
+            AddTaggedItems(CbGenCorners, ("Curved", "Curved"), ("Towers", "Towers"), ("Open", "Open"));
+            AddTaggedItems(CbGenEra, ("2010_Present", "2010 - Present"), ("1990_2010", "1990 - 2010"), ("Pre1990", "Pre-1990"));
+            AddTaggedItems(CbGenStandTiers, ("0", "No Stand"), ("1", "1 Tier"), ("2", "2 Tiers"), ("3", "3 Tiers"), ("4", "4 Tiers"), ("10", "Kop Wall"));
+            AddTaggedItems(CbGenStandShape, ("Curved", "Curved"), ("Squared", "Squared"));
+            AddTaggedItems(CbGenStandRoof, ("Open", "Open"), ("Covered", "Covered"), ("Pillars", "Covered With Pillars"));
+            ChkGenMassiveEnd.Content = "Massive Kop End";
+            ChkGenMassiveEnd.Checked += GenControl_Changed;
+            ChkGenMassiveEnd.Unchecked += GenControl_Changed;
             SliderGenCapacity.ValueChanged += SliderGenCapacity_ValueChanged;
             TxtGenCapacityValue.TextChanged += TxtGenCapacityValue_TextChanged;
             CbGenPreset.SelectionChanged += CbGenPreset_SelectionChanged;
@@ -423,23 +468,28 @@ namespace FM26Studio.Views
             foreach (int i in new[] { 0, 4, 6, 2, 1, 3, 5, 7 })
             {
                 genSelButtons[i].Tag = i.ToString();
+                genSelButtons[i].Content = Stand3DDisplayNames[i];
                 genSelButtons[i].Click += BtnGenSelectStand_Click;
                 genSelPanel.Children.Add(genSelButtons[i]);
             }
             CbGenStandTiers.SelectionChanged += PerStandControl_Changed;
             CbGenStandShape.SelectionChanged += PerStandControl_Changed;
             CbGenStandRoof.SelectionChanged += PerStandControl_Changed;
-            var btnCopyStandToMains = new Button();
+            var btnCopyStandToMains = new Button { Content = "Copy To Main Stands" };
             btnCopyStandToMains.Click += BtnCopyStandToMains_Click;
 
             // Generator page — actions
+            BtnSeatColorPrimary.Content = "Primary Seat Colour";
+            BtnSeatColorSecondary.Content = "Secondary Seat Colour";
+            BtnApplyGeneratedStadium.Content = "Apply Generated Stadium";
+            BtnSyncFromLiveStands.Content = "Sync From Live Stands";
             BtnSeatColorPrimary.Click += BtnSeatColorPrimary_Click;
             BtnSeatColorSecondary.Click += BtnSeatColorSecondary_Click;
             BtnApplyGeneratedStadium.Click += BtnApplyGeneratedStadium_Click;
             BtnSyncFromLiveStands.Click += BtnSyncFromLiveStands_Click;
-            var btnExportStadium = new Button();
+            var btnExportStadium = new Button { Content = "Export Package" };
             btnExportStadium.Click += BtnExportStadium_Click;
-            var btnImportStadium = new Button();
+            var btnImportStadium = new Button { Content = "Import Package" };
             btnImportStadium.Click += BtnImportStadium_Click;
 
             // 3D preview
@@ -449,6 +499,20 @@ namespace FM26Studio.Views
             BrdViewport3DHost.MouseWheel += Viewport3D_MouseWheel;
             StadiumViewport3D.Camera = StadiumCamera3D;
             StadiumViewport3D.Children.Add(new ModelVisual3D { Content = StadiumModelGroup3D });
+            // Lights live in the model group; BuildHighDetail3DStadium removes only GeometryModel3D
+            // children, so they survive every rebuild.
+            var spotColor = System.Windows.Media.Color.FromRgb(0xFF, 0xF4, 0xC4);
+            StadiumModelGroup3D.Children.Add(new AmbientLight(System.Windows.Media.Color.FromRgb(0x22, 0x26, 0x2C)));
+            StadiumModelGroup3D.Children.Add(new DirectionalLight(System.Windows.Media.Color.FromRgb(0xF3, 0xF7, 0xFC), new Vector3D(-0.25, -0.65, -0.15)));
+            foreach (var (pos, dir) in new[]
+            {
+                (new Point3D(0, 140, 0), new Vector3D(0, -1, 0)),
+                (new Point3D(115, 140, 0), new Vector3D(-115, -140, 0)),
+                (new Point3D(-115, 140, 0), new Vector3D(115, -140, 0)),
+                (new Point3D(0, 140, 115), new Vector3D(0, -140, -115)),
+                (new Point3D(0, 140, -115), new Vector3D(0, -140, 115)),
+            })
+                StadiumModelGroup3D.Children.Add(new SpotLight(spotColor, pos, dir, 50, 22) { Range = 360 });
 
             BtnCamAerial.Click += BtnCamAerial_Click;
             BtnCamTop.Click += BtnCamTop_Click;
@@ -457,6 +521,12 @@ namespace FM26Studio.Views
             BtnCamAutoSpin.Checked += BtnCamAutoSpin_Changed;
             BtnCamAutoSpin.Unchecked += BtnCamAutoSpin_Changed;
             BtnCamReset.Click += BtnCamReset_Click;
+            BtnCamAerial.Content = "Aerial";
+            BtnCamTop.Content = "Top";
+            BtnCamPitch.Content = "Pitch";
+            BtnCamExterior.Content = "Exterior";
+            BtnCamAutoSpin.Content = "Auto-Spin";
+            BtnCamReset.Content = "Reset";
 
             var previewGrid = new Grid();
             previewGrid.Children.Add(RectAtmosphereTint);
@@ -477,7 +547,7 @@ namespace FM26Studio.Views
                 TxtGenLiveStats, BrdViewport3DHost));
 
             // Right sidebar
-            var btnReload = new Button();
+            var btnReload = new Button { Content = "Reload" };
             btnReload.Click += BtnReload_Click;
             BrdRightSidebar.Child = LayoutColumn(btnReload);
 
@@ -505,6 +575,10 @@ namespace FM26Studio.Views
             root.Children.Add(header);
             root.Children.Add(body);
             Content = root;
+
+            // Start on the overview page, with the preview spinning.
+            RbNavOverview.IsChecked = true;
+            BtnCamAutoSpin.IsChecked = true;
         }
 
         /// <summary>

@@ -393,8 +393,8 @@ public partial class StaffEditorView : UserControl
         // Nationality (supports dual nationalities)
         var nats = _engine.ReadAllPersonNationalities(_ptrPerson);
         // The first nationality drives the flag images, while the text box lists all of them.
-        string firstNat = nats.Count > 0 ? nats[0].name : _staff.Nationality;
-        TxtNation.Text = nats.Count > 0 ? string.Join(", ", nats.Select(n => n.name)) : _staff.Nationality;
+        string firstNat = nats.Count > 0 ? nats[0].Name : _staff.Nationality;
+        TxtNation.Text = nats.Count > 0 ? string.Join(", ", nats.Select(n => n.Name)) : _staff.Nationality;
 
         // Flags
         var staffFlag = FlagService.GetFlag(firstNat, 0u);
@@ -873,7 +873,7 @@ public partial class StaffEditorView : UserControl
                 // Proficiency is written at entry + 8, clamped to 0-10. The language buttons have
                 // already written their changes immediately, so this rewrites the same values.
                 if (lang.EntryAddress != IntPtr.Zero)
-                    mem.WriteU8(lang.EntryAddress + 8, (byte)Math.Clamp(lang.Proficiency, 0, 10));
+                    mem.WriteU8(lang.EntryAddress + 8, (byte)Math.Clamp((int)lang.Proficiency, 0, 10));
             }
         }
 

@@ -1,0 +1,100 @@
+using System.Text;
+using FM26Studio.Models;
+using FM26Studio.Services;
+using FM26Studio.ViewModels;
+using Xunit;
+
+namespace FM26Studio.Tests;
+
+/// <summary>
+/// What the player editor and the comparison view call below their WPF views: the spoken
+/// languages the editor loads and saves, the relationship intensity its save writes, and the
+/// comparison view model.
+/// </summary>
+[Collection("Game")]
+public class PlayerEditorTests
+{
+    private readonly GameStandIn _game;
+
+    public PlayerEditorTests(GameStandIn game) => _game = game;
+
+    [Fact]
+    public void SpokenLanguageReadAndProficiencySaved()
+    {
+        var mem = _game.Memory;
+        nint player = _game.Alloc(0x300);
+        nint person = player + 648; // the editor's detailsPtr
+        nint language = _game.Alloc(0x40), name = _game.Alloc(0x20), entry = _game.Alloc(0x10), vector = _game.Alloc(8);
+        mem.WriteU32(name, 7);
+        mem.WriteBytes(name + 4, Encoding.UTF8.GetBytes("Spanish"));
+        mem.WriteU64(language + 0x18, (ulong)name);
+        mem.WriteU64(entry, (ulong)language);
+        mem.WriteU8(entry + 8, 6);
+        mem.WriteU64(vector, (ulong)entry);
+        mem.WriteU64(person + 0xF0, (ulong)vector);
+        mem.WriteU64(person + 0xF8, (ulong)(vector + 8));
+
+        var lang = Assert.Single(_game.Engine.ReadSpokenLanguages(person));
+        Assert.Equal("Spanish", lang.LanguageName);
+        Assert.Equal(6, lang.Proficiency);
+
+        _game.Engine.SaveSpokenLanguage(lang.EntryAddress, 9);
+        Assert.Equal(9, Assert.Single(_game.Engine.ReadSpokenLanguages(person)).Proficiency);
+    }
+
+    /// <summary>
+    /// Metric rows (category 0) resolve no entity name; the name lookups of the other categories
+    /// go through MainWindow.Instance, a WPF type.
+    /// </summary>
+    [Fact]
+    public void RelationshipIntensityWrittenAndReadBack()
+    {
+        var mem = _game.Memory;
+        nint person = _game.Alloc(0x80), block = _game.Alloc(24), rows = _game.Alloc(32);
+        mem.WriteU8(rows + 10, 0); mem.WriteU8(rows + 11, 71); mem.WriteU8(rows + 12, 5);
+        mem.WriteU8(rows + 16 + 10, 0); mem.WriteU8(rows + 16 + 11, 3); mem.WriteU8(rows + 16 + 12, 8);
+        mem.WriteU64(block, (ulong)rows);
+        mem.WriteU64(block + 8, (ulong)(rows + 32));
+        mem.WriteU64(block + 16, (ulong)(rows + 32));
+        mem.WriteU64(person + RelationshipManager.PersonRelationshipsOffset, (ulong)block);
+
+        var manager = new RelationshipManager(_game.Engine);
+        Assert.True(manager.WriteRelationshipIntensity((ulong)person, 1, 17));
+
+        var back = manager.ReadRelationships((ulong)person);
+        Assert.Equal(2, back.Count);
+        Assert.Equal(5, back[0].Value);
+        Assert.Equal(17, back[1].Value);
+    }
+
+    [Fact]
+    public void ComparisonFillsBothSlotsWithAttributes()
+    {
+        var mem = _game.Memory;
+        nint first = _game.Alloc(0x300), second = _game.Alloc(0x300);
+        mem.WriteU16(first + 612, 150); mem.WriteU16(first + 614, 170);
+        mem.WriteU8(first + 358, 75);  // Passing 15
+        mem.WriteU8(first + 389, 100); // Pace 20
+        mem.WriteU16(second + 612, 120); mem.WriteU16(second + 614, 140);
+        mem.WriteU8(second + 358, 50); // Passing 10
+        mem.WriteU8(second + 389, 61); // Pace 13
+
+        var vm = new ComparisonViewModel(_game.Engine);
+        vm.LoadSlotFromPlayer(1, new Player { Name = "First", BasePointer = first });
+        vm.LoadSlotFromPlayer(2, new Player { Name = "Second", BasePointer = second });
+
+        Assert.Equal("First", vm.Player1.Name);
+        Assert.Equal(150, vm.Player1.Ca);
+        Assert.Equal(15, vm.Player1.GetAttribute(PlayerAttribute.Passing));
+        Assert.Equal(20, vm.Player1.GetAttribute(PlayerAttribute.Pace));
+        Assert.Equal("Second", vm.Player2.Name);
+        Assert.Equal(140, vm.Player2.Pa);
+        Assert.Equal(10, vm.Player2.GetAttribute(PlayerAttribute.Passing));
+        Assert.Equal(13, vm.Player2.GetAttribute(PlayerAttribute.Pace));
+
+        var pace = vm.AttributeRows.Single(r => r.Name == nameof(PlayerAttribute.Pace));
+        Assert.Equal(20, pace.Val1);
+        Assert.Equal(13, pace.Val2);
+        Assert.Equal("+7", pace.DiffDisplay);
+    }
+}

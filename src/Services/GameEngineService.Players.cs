@@ -89,7 +89,8 @@ namespace FM26Studio.Services
                 string nation = ResolveNationEntityName(Memory.ReadU64(person + 104));
 
                 // Uid, CA, PA and birth year where the player editor reads them
-                // (PlayerEditorView.3.xaml.cs:41-44: +660, +612, +614, +786).
+                // (PlayerEditorView.3.xaml.cs:41-44: +660, +612, +614, +786); the uid and the
+                // birth year are person fields (+12, +138), so they move with the shift.
                 ushort ca = Memory.ReadU16(playerPtr + 612);
                 ushort pa = Memory.ReadU16(playerPtr + 614);
                 ushort birthYear = Memory.ReadU16(person + 138);

@@ -30,6 +30,10 @@ namespace FM26Studio.Views
             _competition = competition;
             _cachedClubs = cachedClubs;
 
+            // The trophy type is one byte (competition +412) saved as the selected index; no names
+            // for its values are known, so every byte value is listed and round-trips unchanged.
+            for (int i = 0; i <= byte.MaxValue; i++) CmbTrophyType.Items.Add(i.ToString());
+
             StandingsGrid.ItemsSource = _standings;
             PrizeMoneyGrid.ItemsSource = _prizeMoney;
 

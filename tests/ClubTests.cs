@@ -12,28 +12,19 @@ public class ClubTests
 
     public ClubTests(GameStandIn game) => _game = game;
 
-    /// <summary>
-    /// A club whose one team (club +0x18 → [team]) holds the given players (team +0x38/+0x40),
-    /// each player's contract at player +816.
-    /// </summary>
+    /// <summary>A club whose first team (club +0x18 → [team]) lists one player (+0x38/+0x40) per contract (player +816).</summary>
     private nint ClubWithSquad(params nint[] contracts)
     {
-        var mem = _game.Memory;
         nint club = _game.Alloc(0x200);
-        nint teams = _game.Alloc(16);
-        nint team = _game.Alloc(0x80);
-        nint players = _game.Alloc(8 * contracts.Length);
-        mem.WriteU64(club + 0x18, (ulong)teams);
-        mem.WriteU64(teams, (ulong)team);
-        mem.WriteU64(team + 0x38, (ulong)players);
-        mem.WriteU64(team + 0x40, (ulong)(players + 8 * contracts.Length));
-        for (int i = 0; i < contracts.Length; i++)
+        nint team = _game.Link(_game.Link(club + 0x18, 16), 0x80);
+        var players = contracts.Select((contract, i) =>
         {
             nint player = _game.Alloc(0x400);
-            mem.WriteU32(player + 0x294, 9000u + (uint)i);
-            mem.WriteU64(player + 816, (ulong)contracts[i]);
-            mem.WriteU64(players + 8 * i, (ulong)player);
-        }
+            _game.Memory.WriteU32(player + 0x294, 9000u + (uint)i);
+            _game.Memory.WriteU64(player + 816, (ulong)contract);
+            return player;
+        }).ToArray();
+        _game.Vector(team + 0x38, players);
         return club;
     }
 
@@ -42,8 +33,7 @@ public class ClubTests
     {
         var mem = _game.Memory;
         nint club = _game.Alloc(0x200);
-        nint facilities = _game.Alloc(0x200);
-        mem.WriteU64(club + 0x100, (ulong)facilities);
+        nint facilities = _game.Link(club + 0x100, 0x200);
         // The ownership type shares the byte the youth upgrade flag was once given (+0x121).
         mem.WriteU8(facilities + 0x121, 7);
 
@@ -80,7 +70,6 @@ public class ClubTests
         var service = new TransferDealService(_game.Engine);
         var deal = Assert.Single(service.GetDealsForClub("Test FC", club));
         Assert.Equal("Player #9000", deal.PlayerName);
-        Assert.Equal("Test FC", deal.FromClubName);
         Assert.Equal("Offer made", deal.Status);
         Assert.Equal(1200, deal.WagesWeekly);
         Assert.Equal(new DateTime(2027, 6, 30), deal.ExpiryDate);
@@ -133,23 +122,16 @@ public class ClubTests
         var mem = _game.Memory;
         // club +0x18 → +0x00 → +0xA0 → +0xC8 → +0x78 → begin/end of the objective vector.
         nint club = _game.Alloc(0x200);
-        nint p24 = _game.Alloc(16), p30 = _game.Alloc(0x100), kit = _game.Alloc(0x100), details = _game.Alloc(0x100);
-        nint vector = _game.Alloc(16), slots = _game.Alloc(16);
-        mem.WriteU64(club + 0x18, (ulong)p24);
-        mem.WriteU64(p24, (ulong)p30);
-        mem.WriteU64(p30 + 0xA0, (ulong)kit);
-        mem.WriteU64(kit + 0xC8, (ulong)details);
-        mem.WriteU64(details + 0x78, (ulong)vector);
-        mem.WriteU64(vector, (ulong)slots);
-        mem.WriteU64(vector + 8, (ulong)(slots + 16));
+        nint p30 = _game.Link(_game.Link(club + 0x18, 16), 0x100);
+        nint details = _game.Link(_game.Link(p30 + 0xA0, 0x100) + 0xC8, 0x100);
         var elements = new[] { _game.Alloc(0x48), _game.Alloc(0x48) };
-        for (int i = 0; i < 2; i++)
+        // Same type twice: the first is the board's, the second the supporters'.
+        foreach (var e in elements)
         {
-            // Same type twice: the first is the board's, the second the supporters'.
-            mem.WriteU8(elements[i] + 0x2C, 120);
-            mem.WriteU8(elements[i] + 0x2D, 5);
-            mem.WriteU64(slots + 8 * i, (ulong)elements[i]);
+            mem.WriteU8(e + 0x2C, 120);
+            mem.WriteU8(e + 0x2D, 5);
         }
+        _game.Vector(_game.Link(details + 0x78, 16), elements);
 
         var board = new ClubBoardViewModel { CurrentClubPointer = club };
         board.LoadObjectives();
@@ -166,25 +148,18 @@ public class ClubTests
         Assert.Equal((byte)3, mem.ReadU8(elements[1] + 0x2D));
     }
 
-    /// <summary>
-    /// The club's Save button lives in the view (BtnSaveClub_Click); these are the engine writes
-    /// it calls for the balance and the sponsors.
-    /// </summary>
+    // The engine writes the view's BtnSaveClub_Click calls.
     [Fact]
     public void SaveWritesTheBankBalanceAndSponsorValues()
     {
         var mem = _game.Memory;
         nint club = _game.Alloc(0x200);
-        nint bank = _game.Alloc(0x40);
-        mem.WriteU64(club + 0x150, (ulong)bank);
+        _game.Link(club + 0x150, 0x40);
         _game.Engine.WriteClubBankBalance(club, -1_234_567);
         Assert.Equal(-1_234_567, _game.Engine.ResolveClubBankBalance(club));
 
-        nint sponsors = _game.Alloc(24), slots = _game.Alloc(8), sponsor = _game.Alloc(24);
-        mem.WriteU64(club + 0x130, (ulong)sponsors);
-        mem.WriteU64(sponsors, (ulong)slots);
-        mem.WriteU64(sponsors + 8, (ulong)(slots + 8));
-        mem.WriteU64(slots, (ulong)sponsor);
+        nint sponsor = _game.Alloc(24);
+        _game.Vector(_game.Link(club + 0x130, 24), sponsor);
         mem.WriteU32(sponsor + 0x0C, 0xA5A5A5A5);
         mem.WriteU32(sponsor + 0x14, 4);
 

@@ -5,10 +5,6 @@ using Xunit;
 
 namespace FM26Studio.Tests;
 
-/// <summary>
-/// The staff, match official and competition editors' reads and saves, through the view model
-/// and engine methods the views call.
-/// </summary>
 [Collection("Game")]
 public class EditorServiceTests
 {
@@ -16,52 +12,22 @@ public class EditorServiceTests
 
     public EditorServiceTests(GameStandIn game) => _game = game;
 
-    private nint Text(string text)
-    {
-        byte[] bytes = Encoding.UTF8.GetBytes(text);
-        nint s = _game.Alloc(132);
-        _game.Memory.WriteU32(s, (uint)bytes.Length);
-        _game.Memory.WriteBytes(s + 4, bytes);
-        return s;
-    }
-
-    private void WriteVector(nint root, params nint[] entries)
-    {
-        nint arr = _game.Alloc(8 * entries.Length);
-        for (int i = 0; i < entries.Length; i++) _game.Memory.WriteU64(arr + i * 8, (ulong)entries[i]);
-        _game.Memory.WriteU64(root, (ulong)arr);
-        _game.Memory.WriteU64(root + 8, (ulong)(arr + 8 * entries.Length));
-    }
-
-    /// <summary>A pointer to a new object of the given size is written at slot; returns the object.</summary>
-    private nint Link(nint slot, int size)
-    {
-        nint obj = _game.Alloc(size);
-        _game.Memory.WriteU64(slot, (ulong)obj);
-        return obj;
-    }
-
     /// <summary>Competition +176, +448, then the streamer (the chain the table and prizes read).</summary>
     private nint StreamerOf(nint comp)
     {
-        nint state = Link(comp + 176, 456);
-        nint holder = Link(state + 448, 8);
-        return Link(holder, 248);
+        nint state = _game.Link(comp + 176, 456);
+        return _game.Link(_game.Link(state + 448, 8), 248);
     }
 
     [Fact]
     public void RefereeViewModelLoadsTheActiveOfficialAndSavesAnEditedAttribute()
     {
         var mem = _game.Memory;
-        nint p1 = Link(_game.Engine.ModuleBase + 0x4E44B18, 0x70);
-        nint p2 = Link(p1 + 0x68, 0xC90);
-        nint p3 = Link(p2 + 0xC88, 8);
-        nint official = Link(p3, 344);
-        nint first = _game.Alloc(8), last = _game.Alloc(8);
-        mem.WriteU64(first, (ulong)Text("Marta"));
-        mem.WriteU64(last, (ulong)Text("Linesman"));
-        mem.WriteU64(official + 0x28, (ulong)first);
-        mem.WriteU64(official + 0x30, (ulong)last);
+        nint p1 = _game.Link(_game.Module(0x4E44B18), 0x70);
+        nint p2 = _game.Link(p1 + 0x68, 0xC90);
+        nint official = _game.Link(_game.Link(p2 + 0xC88, 8), 344);
+        mem.WriteU64(official + 0x28, (ulong)_game.TextSlot("Marta"));
+        mem.WriteU64(official + 0x30, (ulong)_game.TextSlot("Linesman"));
         mem.WriteU32(official + 0x148, 4242);
         mem.WriteI16(official + 0x11C, 110);
         mem.WriteI16(official + 0x11E, 150);
@@ -94,13 +60,13 @@ public class EditorServiceTests
     {
         var mem = _game.Memory;
         nint staff = _game.Alloc(0xB8);
-        nint container = Link(staff + 0xB0, 16);
+        nint container = _game.Link(staff + 0xB0, 16);
         nint nigeria = _game.Alloc(40), ghana = _game.Alloc(40);
         mem.WriteU64(nigeria + 8, 38);
         mem.WriteU8(nigeria + 36, 40);
         mem.WriteU64(ghana + 8, 21);
         mem.WriteU8(ghana + 36, 60);
-        WriteVector(container, nigeria, ghana);
+        _game.Vector(container, nigeria, ghana);
 
         var knowledge = _game.Engine.ReadStaffCountryKnowledge(staff, IntPtr.Zero);
         Assert.Equal(new[] { "Ghana", "Nigeria" }, knowledge.Select(k => k.CountryName));
@@ -119,8 +85,8 @@ public class EditorServiceTests
         nint comp = _game.Alloc(432);
         mem.WriteBytes(comp + 0x40, Encoding.UTF8.GetBytes("Second Tier"));
         mem.WriteU64(comp + 0x50, 11);
-        nint misc = Link(StreamerOf(comp) + 240, 464);
-        nint prizes = Link(misc + 456, 12);
+        nint misc = _game.Link(StreamerOf(comp) + 240, 464);
+        nint prizes = _game.Link(misc + 456, 12);
         mem.WriteI32(prizes, 3000000);
         mem.WriteI32(prizes + 4, 2000000);
         mem.WriteI32(prizes + 8, 1000000);
@@ -155,14 +121,14 @@ public class EditorServiceTests
             nint team = _game.Alloc(56);
             nint club = _game.Alloc(200);
             mem.WriteU64(team + 48, (ulong)club);
-            mem.WriteU64(club + 192, (ulong)Text(name));
+            mem.WriteU64(club + 192, (ulong)_game.Text(name));
             nint record = _game.Alloc(144);
             mem.WriteU16(record + 12, points);
             mem.WriteU8(record + 14, 38);
             mem.WriteU64(record + 136, (ulong)team);
             records.Add(record);
         }
-        WriteVector(streamer + 192, records.ToArray());
+        _game.Vector(streamer + 192, records.ToArray());
 
         var table = _game.Engine.ReadLeagueTable(comp);
 

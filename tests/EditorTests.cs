@@ -3,24 +3,13 @@ using Xunit;
 
 namespace FM26Studio.Tests;
 
-/// <summary>
-/// The nation, agent and city editors' reads and saves. An agent test is missing on purpose: no
-/// code shows where an agent lives in the game's memory, so AgentService finds and writes nothing.
-/// </summary>
+// No agent test: no code shows where an agent lives in the game's memory, so AgentService finds and writes nothing.
 [Collection("Game")]
 public class EditorTests
 {
     private readonly GameStandIn _game;
 
     public EditorTests(GameStandIn game) => _game = game;
-
-    private static void WriteVector(GameStandIn game, nint vec, params nint[] entries)
-    {
-        nint arr = game.Alloc(8 * entries.Length);
-        for (int i = 0; i < entries.Length; i++) game.Memory.WriteU64(arr + i * 8, (ulong)entries[i]);
-        game.Memory.WriteU64(vec, (ulong)arr);
-        game.Memory.WriteU64(vec + 8, (ulong)(arr + 8 * entries.Length));
-    }
 
     [Fact]
     public void NationDetailsSavedReadBack()
@@ -71,8 +60,8 @@ public class EditorTests
         mem.WriteU32(e1 + 0x28, (2000u << 16) | (12u << 8) | 5u);
         mem.WriteU64(e2 + 0x18, (ulong)east);
         mem.WriteU64(e3 + 0x18, (ulong)isles);
-        WriteVector(_game, nation + Nation.Offsets.NationsTreatedAsEUVector, e1, e2);
-        WriteVector(_game, nation + Nation.Offsets.NationsTreatedAsNonForeignVector, e3);
+        _game.Vector(nation + Nation.Offsets.NationsTreatedAsEUVector, e1, e2);
+        _game.Vector(nation + Nation.Offsets.NationsTreatedAsNonForeignVector, e3);
 
         var nat = _game.Engine.ReadNation(nation)!;
         nat.Agreements = nationMemory.ReadNationAgreements(nation, nat.Name, nat.Uid);
@@ -103,11 +92,9 @@ public class EditorTests
     public void CitySavedReadBack()
     {
         var mem = _game.Memory;
-        nint city = _game.Alloc(88), name = _game.Alloc(128);
+        nint city = _game.Alloc(88);
         mem.WriteU32(city + 12, 4242);
-        mem.WriteU32(name, 6);
-        mem.WriteBytes(name + 4, "Oldton"u8.ToArray());
-        mem.WriteU64(city + 24, (ulong)name);
+        mem.WriteU64(city + 24, (ulong)_game.Text("Oldton"));
 
         var c = _game.Engine.ReadCity((ulong)city)!;
         Assert.Equal("Oldton", c.Name);

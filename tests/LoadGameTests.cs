@@ -4,10 +4,6 @@ using Xunit;
 
 namespace FM26Studio.Tests;
 
-/// <summary>
-/// Load Game's database scans, each over objects laid out in the game stand-in at the roots,
-/// vtables and strides the scans read.
-/// </summary>
 [Collection("Game")]
 public class LoadGameTests
 {
@@ -15,40 +11,11 @@ public class LoadGameTests
 
     public LoadGameTests(GameStandIn game) => _game = game;
 
-    private nint Module(long offset) => _game.Engine.ModuleBase + (nint)offset;
-
-    /// <summary>A length-prefixed UTF-8 string; returns its address.</summary>
-    private nint Text(string text)
-    {
-        byte[] bytes = Encoding.UTF8.GetBytes(text);
-        nint s = _game.Alloc(132);
-        _game.Memory.WriteU32(s, (uint)bytes.Length);
-        _game.Memory.WriteBytes(s + 4, bytes);
-        return s;
-    }
-
-    /// <summary>A slot holding the string's address (what ReadSubObjectString is handed).</summary>
-    private nint TextSlot(string text)
-    {
-        nint slot = _game.Alloc(8);
-        _game.Memory.WriteU64(slot, (ulong)Text(text));
-        return slot;
-    }
-
-    /// <summary>Writes a begin/end pair at root over a new array of the given pointers.</summary>
-    private void WriteVector(nint root, params nint[] entries)
-    {
-        nint arr = _game.Alloc(8 * entries.Length);
-        for (int i = 0; i < entries.Length; i++) _game.Memory.WriteU64(arr + i * 8, (ulong)entries[i]);
-        _game.Memory.WriteU64(root, (ulong)arr);
-        _game.Memory.WriteU64(root + 8, (ulong)(arr + 8 * entries.Length));
-    }
-
     [Fact]
     public async Task ClubScanWalksThe736ByteStrideFromTheClubsArray()
     {
         var mem = _game.Memory;
-        ulong vtable = (ulong)Module(72066328);
+        ulong vtable = (ulong)_game.Module(72066328);
         // A zeroed club-sized gap on each side ends the walk.
         nint block = _game.Alloc(736 * 5);
         string[] names = { "Gamma Town", "Alpha FC", "Beta United" };
@@ -57,10 +24,10 @@ public class LoadGameTests
             nint club = block + 736 * (i + 1);
             mem.WriteU64(club, vtable);
             mem.WriteU32(club + 12, (uint)(500 + i));
-            mem.WriteU64(club + 192, (ulong)Text(names[i]));
+            mem.WriteU64(club + 192, (ulong)_game.Text(names[i]));
         }
         // Only the middle club is listed; its neighbours are found by stride.
-        WriteVector(Module(82090032), block + 736 * 2);
+        _game.Vector(_game.Module(82090032), block + 736 * 2);
 
         var clubs = await _game.Engine.ScanAllClubsAsync();
 
@@ -70,21 +37,21 @@ public class LoadGameTests
     }
 
     [Fact]
-    public async Task StaffScanReadsEveryStaffOfTheMasterArray()
+    public async Task StaffScanReadsEveryStaffOfTheMasterArrayAndNoneForAZeroRoot()
     {
         var mem = _game.Memory;
         nint a = _game.Alloc(640), b = _game.Alloc(640);
         foreach (var (staff, first, last, ca) in new[] { (a, "Ann", "Coach", (ushort)120), (b, "Bob", "Scout", (ushort)90) })
         {
             nint person = staff + 256;
-            mem.WriteU64(person + 80, (ulong)TextSlot(first));
-            mem.WriteU64(person + 88, (ulong)TextSlot(last));
+            mem.WriteU64(person + 80, (ulong)_game.TextSlot(first));
+            mem.WriteU64(person + 88, (ulong)_game.TextSlot(last));
             mem.WriteU32(person + 136, 1980u << 16);
             mem.WriteU16(staff + 218, ca);
             mem.WriteU16(staff + 220, 150);
         }
         mem.WriteU8(a + 256 + 25, 0x10);
-        WriteVector(Module(82089664), a, b);
+        _game.Vector(_game.Module(82089664), a, b);
 
         var staffList = await _game.Engine.ScanAllStaffAsync();
 
@@ -97,14 +64,10 @@ public class LoadGameTests
         Assert.Equal(150, ann.Pa);
         Assert.True(ann.IsFemale);
         Assert.False(staffList.Single(s => s.FullName == "Bob Scout").IsFemale);
-    }
 
-    [Fact]
-    public async Task StaffScanWithAZeroRootIsEmpty()
-    {
-        _game.Memory.WriteU64(Module(82089664), 0);
-        _game.Memory.WriteU64(Module(82089672), 0);
-
+        // A zero root gives an empty list, not an exception.
+        _game.Memory.WriteU64(_game.Module(82089664), 0);
+        _game.Memory.WriteU64(_game.Module(82089672), 0);
         Assert.Empty(await _game.Engine.ScanAllStaffAsync());
     }
 
@@ -112,14 +75,14 @@ public class LoadGameTests
     public async Task StadiumScanFindsTheClubStadiumAndItsNeighbour()
     {
         var mem = _game.Memory;
-        ulong vtable = (ulong)Module(73139192);
+        ulong vtable = (ulong)_game.Module(73139192);
         nint block = _game.Alloc(192 * 4);
         nint owned = block + 192, neighbour = block + 384;
         foreach (var (stadium, name, total) in new[] { (owned, "Riverside Park", 42000), (neighbour, "Hill Road", 8000) })
         {
             mem.WriteU64(stadium, vtable);
             mem.WriteU32(stadium + 8, 77);
-            mem.WriteU64(stadium + 64, (ulong)Text(name));
+            mem.WriteU64(stadium + 64, (ulong)_game.Text(name));
             mem.WriteI32(stadium + 124, total);
             mem.WriteI32(stadium + 128, total / 2);
         }
@@ -146,7 +109,7 @@ public class LoadGameTests
     public async Task CompetitionScanFindsTheClubsCompetitionAndItsNeighbour()
     {
         var mem = _game.Memory;
-        ulong vtable = (ulong)Module(72089192);
+        ulong vtable = (ulong)_game.Module(72089192);
         nint block = _game.Alloc(432 * 4);
         nint league = block + 432, cup = block + 864;
         foreach (var (comp, name, rep) in new[] { (league, "Premier League", (ushort)9000), (cup, "National Cup", (ushort)7000) })
@@ -193,14 +156,14 @@ public class LoadGameTests
         nint a = _game.Alloc(344), b = _game.Alloc(344);
         foreach (var (official, first, last, uid) in new[] { (a, "Pierluigi", "Whistle", 9001u), (b, "Anna", "Flag", 9002u) })
         {
-            mem.WriteU64(official + 0x28, (ulong)TextSlot(first));
-            mem.WriteU64(official + 0x30, (ulong)TextSlot(last));
+            mem.WriteU64(official + 0x28, (ulong)_game.TextSlot(first));
+            mem.WriteU64(official + 0x30, (ulong)_game.TextSlot(last));
             mem.WriteU32(official + 0x148, uid);
             mem.WriteU16(official + 0x62, 1980);
             mem.WriteI16(official + 0x11C, 140);
             mem.WriteU8(official + 0x126, 17);
         }
-        WriteVector(Module(0x4E496F0), a, b);
+        _game.Vector(_game.Module(0x4E496F0), a, b);
 
         var officials = await _game.Engine.RefereeMemory.ScanAllOfficialsAsync();
 
@@ -216,17 +179,17 @@ public class LoadGameTests
     public void CitiesAreFoundFromTheEntityListAndTheirNeighbour()
     {
         var mem = _game.Memory;
-        ulong vtable = (ulong)Module(0x45B8698);
+        ulong vtable = (ulong)_game.Module(0x45B8698);
         nint block = _game.Alloc(88 * 4);
         nint lagos = block + 88, accra = block + 176;
         foreach (var (city, name) in new[] { (lagos, "Lagos"), (accra, "Accra") })
         {
             mem.WriteU64(city, vtable);
-            mem.WriteU64(city + 24, (ulong)Text(name));
+            mem.WriteU64(city + 24, (ulong)_game.Text(name));
         }
         nint entity = _game.Alloc(136);
         mem.WriteU64(entity + 128, (ulong)lagos);
-        WriteVector(Module(0x4E496C0), entity);
+        _game.Vector(_game.Module(0x4E496C0), entity);
 
         var cities = _game.Engine.GetAllKnownCities();
 

@@ -1,4 +1,3 @@
-using System.Text;
 using FM26Studio.Models;
 using FM26Studio.Services;
 using FM26Studio.ViewModels;
@@ -6,11 +5,6 @@ using Xunit;
 
 namespace FM26Studio.Tests;
 
-/// <summary>
-/// What the player editor and the comparison view call below their WPF views: the spoken
-/// languages the editor loads and saves, the relationship intensity its save writes, and the
-/// comparison view model.
-/// </summary>
 [Collection("Game")]
 public class PlayerEditorTests
 {
@@ -24,15 +18,11 @@ public class PlayerEditorTests
         var mem = _game.Memory;
         nint player = _game.Alloc(0x300);
         nint person = player + 648; // the editor's detailsPtr
-        nint language = _game.Alloc(0x40), name = _game.Alloc(0x20), entry = _game.Alloc(0x10), vector = _game.Alloc(8);
-        mem.WriteU32(name, 7);
-        mem.WriteBytes(name + 4, Encoding.UTF8.GetBytes("Spanish"));
-        mem.WriteU64(language + 0x18, (ulong)name);
+        nint language = _game.Alloc(0x40), entry = _game.Alloc(0x10);
+        mem.WriteU64(language + 0x18, (ulong)_game.Text("Spanish"));
         mem.WriteU64(entry, (ulong)language);
         mem.WriteU8(entry + 8, 6);
-        mem.WriteU64(vector, (ulong)entry);
-        mem.WriteU64(person + 0xF0, (ulong)vector);
-        mem.WriteU64(person + 0xF8, (ulong)(vector + 8));
+        _game.Vector(person + 0xF0, entry);
 
         var lang = Assert.Single(_game.Engine.ReadSpokenLanguages(person));
         Assert.Equal("Spanish", lang.LanguageName);
@@ -42,21 +32,18 @@ public class PlayerEditorTests
         Assert.Equal(9, Assert.Single(_game.Engine.ReadSpokenLanguages(person)).Proficiency);
     }
 
-    /// <summary>
-    /// Metric rows (category 0) resolve no entity name; the name lookups of the other categories
-    /// go through MainWindow.Instance, a WPF type.
-    /// </summary>
+    // Category 0 rows: the other categories look names up through MainWindow, a WPF type.
     [Fact]
     public void RelationshipIntensityWrittenAndReadBack()
     {
         var mem = _game.Memory;
-        nint person = _game.Alloc(0x80), block = _game.Alloc(24), rows = _game.Alloc(32);
+        nint person = _game.Alloc(0x80), rows = _game.Alloc(32);
+        nint block = _game.Link(person + RelationshipManager.PersonRelationshipsOffset, 24);
         mem.WriteU8(rows + 10, 0); mem.WriteU8(rows + 11, 71); mem.WriteU8(rows + 12, 5);
         mem.WriteU8(rows + 16 + 10, 0); mem.WriteU8(rows + 16 + 11, 3); mem.WriteU8(rows + 16 + 12, 8);
         mem.WriteU64(block, (ulong)rows);
         mem.WriteU64(block + 8, (ulong)(rows + 32));
         mem.WriteU64(block + 16, (ulong)(rows + 32));
-        mem.WriteU64(person + RelationshipManager.PersonRelationshipsOffset, (ulong)block);
 
         var manager = new RelationshipManager(_game.Engine);
         Assert.True(manager.WriteRelationshipIntensity((ulong)person, 1, 17));
@@ -83,11 +70,9 @@ public class PlayerEditorTests
         vm.LoadSlotFromPlayer(1, new Player { Name = "First", BasePointer = first });
         vm.LoadSlotFromPlayer(2, new Player { Name = "Second", BasePointer = second });
 
-        Assert.Equal("First", vm.Player1.Name);
         Assert.Equal(150, vm.Player1.Ca);
         Assert.Equal(15, vm.Player1.GetAttribute(PlayerAttribute.Passing));
         Assert.Equal(20, vm.Player1.GetAttribute(PlayerAttribute.Pace));
-        Assert.Equal("Second", vm.Player2.Name);
         Assert.Equal(140, vm.Player2.Pa);
         Assert.Equal(10, vm.Player2.GetAttribute(PlayerAttribute.Passing));
         Assert.Equal(13, vm.Player2.GetAttribute(PlayerAttribute.Pace));

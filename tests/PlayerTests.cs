@@ -1,4 +1,3 @@
-using System.Text;
 using Xunit;
 
 namespace FM26Studio.Tests;
@@ -16,44 +15,25 @@ public class PlayerTests
         public void Report(int value) => Values.Add(value);
     }
 
-    /// <summary>A length-prefixed UTF-8 string.</summary>
-    private nint Text(string s)
-    {
-        byte[] utf8 = Encoding.UTF8.GetBytes(s);
-        nint str = _game.Alloc(4 + utf8.Length);
-        _game.Memory.WriteU32(str, (uint)utf8.Length);
-        _game.Memory.WriteBytes(str + 4, utf8);
-        return str;
-    }
-
     private nint Club(string name)
     {
         nint club = _game.Alloc(0x100);
-        _game.Memory.WriteU64(club + 192, (ulong)Text(name));
+        _game.Memory.WriteU64(club + 192, (ulong)_game.Text(name));
         return club;
     }
 
-    /// <summary>
-    /// A player whose person block (+648, +shift) holds the name objects (+80, +88 → [obj] →
-    /// string) and the uid (+12); CA/PA at +612/+614; club through +304 → team, team +48 → club.
-    /// </summary>
+    /// <summary>Person block at +648 (+shift): names +80/+88, uid +12. CA/PA +612/+614; +304 → team, +48 → club.</summary>
     private nint Player(string first, string last, nint club, ushort ca, int shift = 0)
     {
         var mem = _game.Memory;
         nint p = _game.Alloc(0x500);
         nint person = p + 648 + shift;
-        foreach (var (offset, text) in new[] { (80, first), (88, last) })
-        {
-            nint obj = _game.Alloc(8);
-            mem.WriteU64(obj, (ulong)Text(text));
-            mem.WriteU64(person + offset, (ulong)obj);
-        }
+        mem.WriteU64(person + 80, (ulong)_game.TextSlot(first));
+        mem.WriteU64(person + 88, (ulong)_game.TextSlot(last));
         mem.WriteU32(person + 12, 70000u + ca);
         mem.WriteU16(p + 612, ca);
         mem.WriteU16(p + 614, (ushort)(ca + 20));
-        nint team = _game.Alloc(64);
-        mem.WriteU64(team + 48, (ulong)club);
-        mem.WriteU64(p + 304, (ulong)team);
+        mem.WriteU64(_game.Link(p + 304, 64) + 48, (ulong)club);
         return p;
     }
 
@@ -64,18 +44,11 @@ public class PlayerTests
         nint home = Club("Home Town");
         nint a = Player("Ada", "Stone", home, 150);
         nint b = Player("Ben", "Moor", Club("Away City"), 120);
-        nint list = _game.Alloc(24);
-        mem.WriteU64(list, (ulong)a);
-        mem.WriteU64(list + 8, (ulong)_game.Alloc(0x500)); // no player there
-        mem.WriteU64(list + 16, (ulong)b);
-        mem.WriteU64(_game.Engine.ModuleBase + 0x4E49678, (ulong)list);
-        mem.WriteU64(_game.Engine.ModuleBase + 0x4E49680, (ulong)(list + 24));
+        _game.Vector(_game.Module(0x4E49678), a, _game.Alloc(0x500) /* no player there */, b);
 
         // The human manager's club: [+0x4DF1428] +0xBA0 → +0x48 → +0xA0.
-        nint g = _game.Alloc(0xC00), c1 = _game.Alloc(0x50), c2 = _game.Alloc(0xB0);
-        mem.WriteU64(_game.Engine.ModuleBase + 0x04DF1428, (ulong)g);
-        mem.WriteU64(g + 0xBA0, (ulong)c1);
-        mem.WriteU64(c1 + 0x48, (ulong)c2);
+        nint g = _game.Link(_game.Module(0x04DF1428), 0xC00);
+        nint c2 = _game.Link(_game.Link(g + 0xBA0, 0x50) + 0x48, 0xB0);
         mem.WriteU64(c2 + 0xA0, (ulong)home);
 
         var progress = new Recorder();
@@ -104,7 +77,7 @@ public class PlayerTests
 
         // The "shifted player" vtable moves the person block 248 bytes further in.
         nint shifted = Player("Dan", "Hale", Club("Lake FC"), 90, shift: 248);
-        mem.WriteU64(shifted, (ulong)(_game.Engine.ModuleBase + 0x4785308));
+        mem.WriteU64(shifted, (ulong)_game.Module(0x4785308));
         var s = _game.Engine.ReadPlayer(shifted);
         Assert.NotNull(s);
         Assert.Equal(("Dan Hale", 248, 70090u), (s!.Name, s.StructShift, s.Uid));
@@ -118,11 +91,9 @@ public class PlayerTests
         var mem = _game.Memory;
         var engine = _game.Engine;
         nint p = Player("Eli", "Cross", Club("Hill FC"), 100);
-        nint block = _game.Alloc(48), injury = _game.Alloc(8), contract = _game.Alloc(0x100);
-        mem.WriteU64(p + 248, (ulong)block);
+        nint block = _game.Link(p + 248, 48), injury = _game.Alloc(8), contract = _game.Link(p + 816, 0x100);
         mem.WriteU64(block, (ulong)injury);
         mem.WriteU64(block + 8, (ulong)(injury + 8));
-        mem.WriteU64(p + 816, (ulong)contract);
         mem.WriteU8(contract + 87, 0x0B);        // listed, requested, loan
         mem.WriteU8(contract + 90, unchecked((byte)-50));
         mem.WriteU8(p + 620, 2);                 // morale

@@ -44,18 +44,15 @@ public class SearchTests
     }
 
     [Fact]
-    public void QuickSearchFindsAccentedNamesTypedWithoutAccents()
+    public void QuickSearchFindsAccentedNamesTypedWithoutAccentsAndNothingElse()
     {
         Assert.True(SearchHelper.MatchesAny("jose gonzalez", "José González", "Málaga"));
         // Words may sit in different fields, in any order.
         Assert.True(SearchHelper.MatchesAny("malaga jose", "José González", "Málaga"));
         Assert.True(SearchHelper.MatchesAny("Sorensen", "Grønbæk-Sørensen"));
         Assert.False(SearchHelper.MatchesAny("jose perez", "José González", "Málaga"));
-    }
 
-    [Fact]
-    public void EmptyQueryMatchesAllButBlankFieldsMatchNoQuery()
-    {
+        // An empty query matches all; blank fields match no query.
         Assert.True(SearchHelper.MatchesAny("  ", "José González"));
         Assert.False(SearchHelper.MatchesAny("jose", null, "", "  "));
         Assert.False(SearchHelper.MatchesAny("jose"));

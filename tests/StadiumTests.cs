@@ -57,31 +57,16 @@ public class StadiumImageServiceTests
         try
         {
             StadiumImageService.ImageFolder = folder;
-            foreach (var name in new[] { "20000.png", "40000.png", "40000noc.png", "placeholder.png", "Riverside Park.jpg", "notes.txt" })
+            File.WriteAllBytes(Path.Combine(folder, "notes.txt"), Array.Empty<byte>());
+            Assert.Null(StadiumImageService.GetBestMatch(36000, true, "Some Club", "Some Ground"));
+
+            foreach (var name in new[] { "20000.png", "40000.png", "40000noc.png", "placeholder.png", "Riverside Park.jpg" })
                 File.WriteAllBytes(Path.Combine(folder, name), Array.Empty<byte>());
 
             Assert.Equal("40000.png", StadiumImageService.GetBestMatch(36000, true, "Some Club", "Some Ground")?.FileName);
             Assert.Equal("40000noc.png", StadiumImageService.GetBestMatch(36000, false, null, null)?.FileName);
             Assert.Equal("20000.png", StadiumImageService.GetBestMatch(24000, true, null, null)?.FileName);
             Assert.Equal(Path.Combine(folder, "Riverside Park.jpg"), StadiumImageService.GetBestMatch(36000, true, "Some Club", "riverside park")?.FullPath);
-        }
-        finally
-        {
-            StadiumImageService.ImageFolder = previous;
-            Directory.Delete(folder, true);
-        }
-    }
-
-    [Fact]
-    public void GetBestMatchWithoutPicturesReturnsNone()
-    {
-        string folder = Directory.CreateTempSubdirectory().FullName;
-        string previous = StadiumImageService.ImageFolder;
-        try
-        {
-            StadiumImageService.ImageFolder = folder;
-            File.WriteAllBytes(Path.Combine(folder, "readme.txt"), Array.Empty<byte>());
-            Assert.Null(StadiumImageService.GetBestMatch(36000, true, "Some Club", "Some Ground"));
         }
         finally
         {

@@ -4,11 +4,7 @@ using Xunit;
 
 namespace FM26Studio.Tests;
 
-/// <summary>
-/// The tactical advisor below the lineup: rating a player read from the game, the role chosen for
-/// a slot, opponent scouting and the style catalogue. Lineups themselves hold WPF brushes
-/// (BestXIPositionSlot), so GenerateStartingXI and the plans built on it aren't run here.
-/// </summary>
+// Lineups hold WPF brushes (BestXIPositionSlot), so GenerateStartingXI and the plans aren't run here.
 [Collection("Game")]
 public class TacticalTests
 {
@@ -48,9 +44,7 @@ public class TacticalTests
     [Fact]
     public void FullBackSlotPicksAScoredFullBackRole()
     {
-        // A centre-back who can also play right back: his best role overall is central, so the
-        // right-back slot must find the full-back roles by name (the slot lists spell them with
-        // hyphens) rather than fall back to his best role.
+        // A centre-back who can play right back: the slot must find his full-back roles by name.
         var bytes = new Dictionary<int, byte> { [RatingDC] = 18, [RatingDR] = 12 };
         foreach (var o in Defending) bytes[o] = 85;
 

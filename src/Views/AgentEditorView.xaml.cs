@@ -34,7 +34,7 @@ namespace FM26Studio.Views
             }
             else
             {
-                MessageBox.Show("The agent could not be written to game memory.", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show("Saving an agent isn't possible: where its fields live in game memory is unknown.", "FM26 Studio", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 

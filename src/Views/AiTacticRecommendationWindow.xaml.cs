@@ -20,10 +20,6 @@ public partial class AiTacticRecommendationWindow : Window
         _onChosen = onChosen;
 
         TxtHeader.Text = $"{clubName} • {squad.Count} players analysed";
-        // The opponent line shows only when the plans were built against a scouted opponent.
-        TxtOpponent.Text = plans.OpponentProfile != null
-            ? $"vs {plans.OpponentProfile.OpponentClubName}: {plans.OpponentProfile.TacticalCounterAdvice}"
-            : string.Empty;
         IcPlans.ItemsSource = new List<OptimalTacticalRecommendation> { plans.PlanA, plans.PlanB, plans.PlanC };
     }
 

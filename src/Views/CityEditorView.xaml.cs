@@ -10,21 +10,13 @@ namespace FM26Studio.Views
     public partial class CityEditorView : UserControl
     {
         private readonly GameEngineService _engine;
-        private City _city;
+        private readonly City _city;
 
         public CityEditorView(GameEngineService engine, City city)
         {
             InitializeComponent();
             _engine = engine;
             _city = city;
-            ShowCity();
-        }
-
-        public void LoadDataFromMemory()
-        {
-            // A failed read keeps the last snapshot on screen.
-            var fresh = _engine.ReadCity(_city.BasePointer);
-            if (fresh != null) _city = fresh;
             ShowCity();
         }
 
@@ -41,11 +33,6 @@ namespace FM26Studio.Views
             TxtInhabitantsRange.Text = _city.InhabitantsRange.ToString();
             TxtInhabitantsDescription.Text = _city.InhabitantsDescription;
             TxtAttraction.Text = _city.Attraction.ToString();
-        }
-
-        private void BtnReload_Click(object sender, RoutedEventArgs e)
-        {
-            LoadDataFromMemory();
         }
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)

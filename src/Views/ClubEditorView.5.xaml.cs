@@ -15,7 +15,7 @@ namespace FM26Studio.Views
         // generation.
         private const int YouthIntakeMaxAge = 18;
 
-        // Contract dates, as the player editor reads them (PlayerEditorView.3.xaml.cs:159-162).
+        // Contract dates, as the player editor reads them (PlayerEditorView.3.xaml.cs:163-166).
         private const int OffsetContractStarted = 0x44;
         private const int OffsetContractExpiry = 0x48;
 
@@ -100,22 +100,19 @@ namespace FM26Studio.Views
 
         /// <summary>
         /// Sets each contract's expiry of the shown squad to what newExpiry makes of the contract.
-        /// Returns how many were written.
         /// </summary>
-        private int WriteSquadContractExpiry(Func<nint, uint> newExpiry)
+        private void WriteSquadContractExpiry(Func<nint, uint> newExpiry)
         {
-            if (!_engine.IsAttached) return 0;
+            if (!_engine.IsAttached) return;
             var squad = _activeSubTeam?.Players ?? _subTeams.FirstOrDefault()?.Players ?? new List<Player>();
 
-            int count = 0;
             foreach (var player in squad)
             {
                 nint contract = _engine.ResolvePlayerContract(player.BasePointer, player.StructShift);
                 if (contract == IntPtr.Zero) continue;
                 uint expiry = newExpiry(contract);
-                if (expiry != 0 && _engine.Memory.WriteBytes(contract + OffsetContractExpiry, BitConverter.GetBytes(expiry))) count++;
+                if (expiry != 0) _engine.Memory.WriteBytes(contract + OffsetContractExpiry, BitConverter.GetBytes(expiry));
             }
-            return count;
         }
 
         /// <summary>
@@ -157,7 +154,7 @@ namespace FM26Studio.Views
                 _engine.WriteLicensedKit(ptr, _club.TeamPointer, ChkLicensedKit.IsChecked == true);
             if (Changed(TxtBalance) && TryParseWhole(TxtBalance.Text, out long balance))
                 _engine.WriteClubBankBalance(ptr, balance);
-            // Sponsor values edited in the sponsors grid; an unchanged value is not rewritten.
+            // Sponsor values edited in the sponsors grid.
             foreach (var sponsor in _club.Sponsors)
                 _engine.WriteSponsorValue(sponsor.Address, sponsor.TotalValue);
 

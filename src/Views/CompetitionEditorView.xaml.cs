@@ -67,8 +67,7 @@ namespace FM26Studio.Views
             TxtOrigReputation.Text = _competition.OriginalReputation.ToString();
  
             int comboCount = CmbTrophyType.Items.Count - 1;
-            // Clamped so an out-of-range trophy value still selects an entry. For example, a value
-            // of 9 with 4 items selects index 3.
+            // Clamped so an out-of-range trophy value still selects an entry.
             CmbTrophyType.SelectedIndex = Math.Clamp((int)_competition.TrophyType, 0, comboCount);
  
             TxtLowestCategory.Text = _competition.LowestCategory.ToString();

@@ -42,11 +42,6 @@ namespace FM26Studio.Views
             DataContext = _nation;
         }
 
-        private void BtnReload_Click(object sender, RoutedEventArgs e)
-        {
-            LoadDataFromMemory();
-        }
-
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
             if (!_engine.IsAttached || _nation.BasePointer == IntPtr.Zero)

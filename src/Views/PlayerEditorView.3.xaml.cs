@@ -781,6 +781,12 @@ public partial class PlayerEditorView : UserControl
     private void BtnSave_Click(object sender, RoutedEventArgs e)
     {
             if (_player.BasePointer == 0 || !_engine.IsAttached) return;
+            // These offsets are the current game's; the older games' loaders read elsewhere.
+            if (_engine.Version == GameVersion.FM23 || _engine.Version == GameVersion.FM17)
+            {
+                MessageBox.Show("Saving a player isn't possible for this game version.", "FM26 Studio", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             nint basePtr = _player.BasePointer;
             nint detailsPtr = basePtr + 648;

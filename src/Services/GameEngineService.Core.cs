@@ -37,9 +37,18 @@ namespace FM26Studio.Services
         /// </summary>
         public GameVersion Version { get; set; } = GameVersion.FM26;
 
+        // The services the other parts read through. They keep this engine's Memory, which stays
+        // the same instance across Attach.
+        public NationMemoryService NationMemory { get; }
+        public RefereeMemoryService RefereeMemory { get; }
+        public RelationshipManager Relationships { get; }
+
         public GameEngineService()
         {
             Instance = this;
+            NationMemory = new NationMemoryService(this);
+            RefereeMemory = new RefereeMemoryService(this);
+            Relationships = new RelationshipManager(this);
         }
 
         /// <summary>

@@ -86,6 +86,13 @@ public class ClubTests
 
         Assert.True(service.ForceAcceptOffer(again));
         Assert.Equal(0x00FF02u, mem.ReadU32(withDeal + 0x224));
+
+        // Renew writes the contract's expiry; the deals listed next show it, so Save Offer keeps it.
+        mem.WriteU32(withDeal + 0x48, FmDateHelper.ToFmDate(new DateTime(2032, 6, 30)));
+        var listed = Assert.Single(service.GetDealsForClub("Test FC", club));
+        Assert.Equal(new DateTime(2032, 6, 30), listed.ExpiryDate);
+        service.SaveDeal(listed);
+        Assert.Equal(new DateTime(2032, 6, 30), FmDateHelper.ToDateTime(mem.ReadU32(withDeal + 0x48)));
     }
 
     [Fact]
@@ -125,10 +132,11 @@ public class ClubTests
         nint p30 = _game.Link(_game.Link(club + 0x18, 16), 0x100);
         nint details = _game.Link(_game.Link(p30 + 0xA0, 0x100) + 0xC8, 0x100);
         var elements = new[] { _game.Alloc(0x48), _game.Alloc(0x48) };
-        // Same type twice: the first is the board's, the second the supporters'.
+        // Same type twice: the first is the board's, the second the supporters'. Type 0x51 with
+        // target 0 is shown with the default target 34, which loading must not write.
         foreach (var e in elements)
         {
-            mem.WriteU8(e + 0x2C, 120);
+            mem.WriteU8(e + 0x2C, 0x51);
             mem.WriteU8(e + 0x2D, 5);
         }
         _game.Vector(_game.Link(details + 0x78, 16), elements);
@@ -136,6 +144,8 @@ public class ClubTests
         var board = new ClubBoardViewModel { CurrentClubPointer = club };
         board.LoadObjectives();
         Assert.Equal(elements, board.FilteredObjectives.Select(o => o.ElementAddress));
+        Assert.Equal(34, board.FilteredObjectives[0].TargetValue);
+        Assert.All(elements, e => Assert.Equal(0u, mem.ReadU32(e + 0x28)));
         board.CurrentFilter = "Supporter";
         Assert.Equal(elements[1], Assert.Single(board.FilteredObjectives).ElementAddress);
 

@@ -32,6 +32,30 @@ public class PlayerEditorTests
         Assert.Equal(9, Assert.Single(_game.Engine.ReadSpokenLanguages(person)).Proficiency);
     }
 
+    // The editor's Remove then Save: the id 0xFFFFFFFF takes the secondary nationality's row
+    // out of the vector at person +0x78, the later rows moving down.
+    [Fact]
+    public void RemovedSecondaryNationalityLeavesTheVector()
+    {
+        var mem = _game.Memory;
+        nint person = _game.Alloc(0x80), rows = _game.Alloc(32);
+        nint Nation(uint id) { nint n = _game.Alloc(0x20); mem.WriteU32(n + 16, id); return n; }
+        mem.WriteU64(person + 104, (ulong)Nation(5));
+        foreach (var (row, id) in new[] { (rows, 6u), (rows + 16, 7u) })
+        {
+            mem.WriteU64(row, (ulong)Nation(id));
+            mem.WriteU8(row + 10, 8); mem.WriteU8(row + 11, 9);
+        }
+        nint vector = _game.Link(person + 120, 24);
+        mem.WriteU64(vector, (ulong)rows);
+        mem.WriteU64(vector + 8, (ulong)(rows + 32));
+        Assert.Equal(new uint[] { 5, 6, 7 }, _game.Engine.ReadAllPersonNationalities(person).Select(n => n.Id));
+
+        Assert.True(_game.Engine.SaveSecondaryNationality(person, uint.MaxValue));
+        Assert.Equal(new uint[] { 5, 7 }, _game.Engine.ReadAllPersonNationalities(person).Select(n => n.Id));
+        Assert.Equal((ulong)(rows + 16), mem.ReadU64(vector + 8));
+    }
+
     // Category 0 rows: the other categories look names up through MainWindow, a WPF type.
     [Fact]
     public void RelationshipIntensityWrittenAndReadBack()

@@ -20,7 +20,7 @@ public class StadiumTests
         for (int i = 0; i < 8; i++)
         {
             nint record = block + i * 8;
-            _game.Memory.WriteU32(record, 1000u * (uint)(i + 1));
+            _game.Memory.WriteU32(record, 1000u * (uint)i);
             _game.Memory.WriteU8(record + 4, (byte)(10 + i));
             _game.Memory.WriteU8(record + 5, 0xEE);
             _game.Memory.WriteU8(record + 6, (byte)(90 + i));
@@ -31,7 +31,10 @@ public class StadiumTests
         // As LoadAllStands reads them and BtnSaveStandData writes them back.
         var stands = Enumerable.Range(0, 8).Select(i => new StadiumStand { StandIndex = i, Offset = i * 8 }).ToList();
         foreach (var stand in stands) stand.LoadFromBytes(before, stand.Offset);
-        Assert.Equal(3000u, stands[2].Capacity);
+        Assert.Equal(2000u, stands[2].Capacity);
+        // Any seats mean in use and seated, which the 3D capacity split gives tiers to.
+        Assert.True(stands[2].IsInUse && stands[2].IsSeated);
+        Assert.False(stands[0].IsInUse || stands[0].IsSeated);
         Assert.Equal((byte)12, stands[2].Age);
         Assert.Equal((byte)92, stands[2].Condition);
 

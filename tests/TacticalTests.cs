@@ -65,9 +65,14 @@ public class TacticalTests
         Assert.Equal(150.0, strong.AverageCa); // the two weak fringe players are left out
         Assert.Equal(2, strong.KeyPlayerThreats.Count);
         Assert.StartsWith("Plan C", strong.TacticalCounterAdvice);
+        Assert.Equal(TacticalStyle.Gegenpress, strong.Style);
 
-        Assert.StartsWith("Plan B", service.AnalyzeOpponent(null, squad, userSquadAvgCa: 170).TacticalCounterAdvice);
-        Assert.StartsWith("Plan A", service.AnalyzeOpponent(null, squad, userSquadAvgCa: 150).TacticalCounterAdvice);
+        var weak = service.AnalyzeOpponent(null, squad, userSquadAvgCa: 170);
+        Assert.StartsWith("Plan B", weak.TacticalCounterAdvice);
+        Assert.Equal(TacticalStyle.ParkTheBus, weak.Style);
+        var balanced = service.AnalyzeOpponent(null, squad, userSquadAvgCa: 150);
+        Assert.StartsWith("Plan A", balanced.TacticalCounterAdvice);
+        Assert.Null(balanced.Style);
     }
 
     [Fact]

@@ -17,7 +17,8 @@ public class StadiumStand
     public byte Condition { get; set; }
 
     // No code of the program shows which bit of the flags byte holds which of these, so they
-    // are not read from it and a save writes the byte back as read.
+    // are not read from it and a save writes the byte back as read. In use and seated follow
+    // the capacity, by the editor's own rule (SavePopupToCurrentStand): any seats mean both.
     public bool IsInUse { get; set; }
     public bool IsSeated { get; set; }
     public bool HasTunnel { get; set; }
@@ -34,6 +35,7 @@ public class StadiumStand
         Age = data[offset + 4];
         Condition = data[offset + 6];
         _flags = data[offset + 7];
+        IsInUse = IsSeated = Capacity > 0;
     }
 
     public byte BuildFlagsByte() => _flags;

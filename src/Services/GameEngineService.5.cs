@@ -615,17 +615,19 @@ public partial class GameEngineService
 
     /// <summary>
     /// Replaces the secondary nationality pointer on a live personEntity with another valid NationDatabase pointer.
+    /// The id uint.MaxValue removes the secondary nationality's row instead.
     /// </summary>
     public bool SaveSecondaryNationality(IntPtr personPtr, uint targetNationId)
     {
         if (!IsAttached || personPtr == IntPtr.Zero) return false;
-        // Ids 0 and uint.MaxValue are rejected before any lookup.
-        if (targetNationId == 0 || targetNationId == uint.MaxValue) return false;
+        // Id 0 is rejected before any lookup.
+        if (targetNationId == 0) return false;
+        bool remove = targetNationId == uint.MaxValue;
 
         try
         {
-            ulong targetNationPtr = FindNationEntityPointer(targetNationId);
-            if (!IsCanonicalPtr(targetNationPtr)) return false;
+            ulong targetNationPtr = remove ? 0 : FindNationEntityPointer(targetNationId);
+            if (!remove && !IsCanonicalPtr(targetNationPtr)) return false;
 
             // Flag array is at person + 0x78 (120)
             ulong flagBase = Memory.ReadU64((IntPtr)(personPtr + 120));
@@ -669,6 +671,15 @@ public partial class GameEngineService
                             {
                                 if (NationDatabase.Nations.ContainsKey(linkedNationId))
                                 {
+                                    if (remove)
+                                    {
+                                        // As RemoveClubSponsor does: later rows move down one
+                                        // row, then end drops by one row.
+                                        for (int j = i; j < count - 1; j++)
+                                            Memory.WriteBytes((IntPtr)(vecBegin + (ulong)(j * 16)), Memory.ReadBytes((IntPtr)(vecBegin + (ulong)((j + 1) * 16)), 16));
+                                        Memory.WriteU64((IntPtr)(flagBase + 8), vecEnd - 16);
+                                        return true;
+                                    }
                                     // Patch entity reference pointer at vector entry + 0!
                                     Memory.WriteU64(entryAddr, targetNationPtr);
                                     return true;

@@ -1058,7 +1058,6 @@ namespace FM26Studio.Services
                             list.Add(new ClubBoardObjective
                             {
                                 Index = list.Count + 1,
-                                ElementAddress = (nint)elPtr,
                                 ObjectiveId = (int)nativeObjIdId,
                                 ObjectiveTypeId = objectiveType,
                                 TargetValue = resolvedTargetValue,
@@ -1070,7 +1069,9 @@ namespace FM26Studio.Services
                                 ForCompetition = resolved.Item5,
                                 StartDate = resolved.Item6,
                                 EndDate = resolved.Item7,
-                                ImportanceDescription = ClubBoardObjective.ResolveImportanceDescription(resolved.Item3)
+                                ImportanceDescription = ClubBoardObjective.ResolveImportanceDescription(resolved.Item3),
+                                // Last, so the write-through setters above only load the values.
+                                ElementAddress = (nint)elPtr
                             });
                         }
                     }

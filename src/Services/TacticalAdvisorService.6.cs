@@ -184,12 +184,14 @@ namespace FM26Studio.Services
             {
                 // The band is ±10 around the user's average. With 110: above 120 gives Plan C,
                 // below 100 gives Plan B, and 100–120 inclusive gives Plan A.
+                profile.Style = TacticalStyle.Gegenpress;
                 profile.HighThreatArea = "Superior Technical Quality & Depth";
                 profile.ExploitableWeakness = "Likely will push high up pitch leaving transitional space behind full-backs.";
                 profile.TacticalCounterAdvice = "Plan C (Pragmatic / Counter-Attack) recommended to absorb pressure and hit rapid outlets.";
             }
             else if (profile.AverageCa < userSquadAvgCa - 10.0)
             {
+                profile.Style = TacticalStyle.ParkTheBus;
                 profile.HighThreatArea = "Low Block / Physical Resistance";
                 profile.ExploitableWeakness = "Modest technical resistance under sustained pressure.";
                 profile.TacticalCounterAdvice = "Plan B (Attacking & Dominance) recommended to overload half-spaces and control territory.";

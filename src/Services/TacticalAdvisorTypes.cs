@@ -113,8 +113,8 @@ namespace FM26Studio.Services
         public string HighThreatArea { get; set; } = string.Empty;
         public string ExploitableWeakness { get; set; } = string.Empty;
         public string TacticalCounterAdvice { get; set; } = string.Empty;
-        // Null while the opponent's style is unknown; nothing detects it yet, so the style
-        // bonuses in RecommendOptimalTactic stay off.
+        // AnalyzeOpponent sets it from the ability bands; null in the balanced band, where the
+        // style bonuses in RecommendOptimalTactic stay off.
         public TacticalStyle? Style { get; set; }
     }
 

@@ -72,8 +72,6 @@ public class TransferDealService
             uint status = mem.ReadU32(contract + OffsetStatus);
             if (status == 0 || status == uint.MaxValue) continue;
 
-            uint futureClub = mem.ReadU32(contract + OffsetFutureClub);
-            uint wage = mem.ReadU32(contract + OffsetWage);
             string name = player?.Name ?? $"Player #{mem.ReadU32(playerPtr + OffsetPlayerUid)}";
 
             var deal = new TransferDealModel
@@ -82,15 +80,9 @@ public class TransferDealService
                 ContractAddress = contract,
                 PlayerAddress = playerPtr,
                 PlayerName = name,
-                FromClubAddress = clubPtr,
-                ToClubName = futureClub == 0 || futureClub == uint.MaxValue ? "-" : ClubResolver.ResolveClubName(futureClub, _engine),
-                DealTypeRaw = (int)mem.ReadU32(contract + OffsetActivity),
-                StatusRaw = (int)status,
-                Status = GetStatusString((int)status),
-                WagesWeekly = wage == uint.MaxValue ? 0 : (int)wage,
-                StartedDate = FmDateHelper.ToDateTime(mem.ReadU32(contract + OffsetStarted)),
-                ExpiryDate = FmDateHelper.ToDateTime(mem.ReadU32(contract + OffsetExpiry))
+                FromClubAddress = clubPtr
             };
+            ReadDealValues(deal);
             deals.Add(deal);
             if (logDeals) DebugLog($"{deal.PlayerName}: {deal.Status} -> {deal.ToClubName} (contract 0x{contract.ToInt64():X})");
         }
@@ -123,16 +115,39 @@ public class TransferDealService
     }
 
     /// <summary>
-    /// The club's deals as last read, reading them first if they never were. The deals leave
-    /// from this club, so it is their selling side.
+    /// The club's deals at the contracts last found, reading them first if they never were, each
+    /// deal's values read afresh. The deals leave from this club, so it is their selling side.
     /// </summary>
     public List<TransferDealModel> GetDealsForClub(string clubName, nint clubPtr)
     {
         List<TransferDealModel>? deals;
         lock (_lock) _dealsByClub.TryGetValue(clubPtr, out deals);
         deals ??= ReadClubDeals(clubPtr, false);
-        foreach (var deal in deals) deal.FromClubName = clubName;
+        foreach (var deal in deals)
+        {
+            if (_engine.IsAttached) ReadDealValues(deal);
+            deal.FromClubName = clubName;
+        }
         return deals;
+    }
+
+    /// <summary>
+    /// Reads the deal's status, future club, activity, wage and dates from its contract.
+    /// </summary>
+    private void ReadDealValues(TransferDealModel deal)
+    {
+        var mem = _engine.Memory;
+        nint contract = deal.ContractAddress;
+        uint status = mem.ReadU32(contract + OffsetStatus);
+        uint futureClub = mem.ReadU32(contract + OffsetFutureClub);
+        uint wage = mem.ReadU32(contract + OffsetWage);
+        deal.ToClubName = futureClub == 0 || futureClub == uint.MaxValue ? "-" : ClubResolver.ResolveClubName(futureClub, _engine);
+        deal.DealTypeRaw = (int)mem.ReadU32(contract + OffsetActivity);
+        deal.StatusRaw = (int)status;
+        deal.Status = GetStatusString((int)status);
+        deal.WagesWeekly = wage == uint.MaxValue ? 0 : (int)wage;
+        deal.StartedDate = FmDateHelper.ToDateTime(mem.ReadU32(contract + OffsetStarted));
+        deal.ExpiryDate = FmDateHelper.ToDateTime(mem.ReadU32(contract + OffsetExpiry));
     }
 
     /// <summary>

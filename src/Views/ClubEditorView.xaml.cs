@@ -289,6 +289,8 @@ namespace FM26Studio.Views
             // Hydration must come before any _club property below is shown, since those values are
             // read from it.
             _engine.HydrateClubDetails(_club);
+            // Hydration replaces the sponsor list, so the grid shows, and Save writes, the new one.
+            if (GridClubSponsors != null) GridClubSponsors.ItemsSource = _club.Sponsors;
 
             TxtClubName.Text = _club.Name;
             TxtBasePointer.Text = $"0x{ptr.ToInt64():X}";

@@ -77,6 +77,7 @@ public partial class PlayerEditorView : UserControl
             if (nationalities.Count > 1)
             {
                 _selectedSecondaryNationId = nationalities[1].NationId;
+                _loadedSecondaryNationality = true;
                 TxtSecondaryNationality.Text = $"{nationalities[1].Name}";
             }
             else
@@ -84,6 +85,7 @@ public partial class PlayerEditorView : UserControl
                 // 0xFFFFFFFF is the "no second nation" marker here, unlike the primary nation,
                 // which falls back to 0.
                 _selectedSecondaryNationId = 0xFFFFFFFF;
+                _loadedSecondaryNationality = false;
                 TxtSecondaryNationality.Text = "None";
             }
 
@@ -798,7 +800,6 @@ public partial class PlayerEditorView : UserControl
             // ── Basic Info ──
             if (ushort.TryParse(TxtCA.Text, out ushort ca)) mem.WriteU16(basePtr + 612, ca);
             if (ushort.TryParse(TxtPA.Text, out ushort pa)) mem.WriteU16(basePtr + 614, pa);
-            if (int.TryParse(TxtAge.Text, out int age) && age > 0) mem.WriteU16(basePtr + 786, (ushort)(2026 - age));
             if (short.TryParse(TxtCurrentRep.Text, out short curRep)) mem.WriteS16(basePtr + 608, curRep);
             if (short.TryParse(TxtHomeRep.Text, out short homeRep)) mem.WriteS16(basePtr + 606, homeRep);
             if (short.TryParse(TxtWorldRep.Text, out short worldRep)) mem.WriteS16(basePtr + 610, worldRep);
@@ -819,9 +820,11 @@ public partial class PlayerEditorView : UserControl
                 if (nationEntity >= 0x10000 && nationEntity <= 0x7FFFFFFFFFFF)
                     mem.WriteU64(detailsPtr + 104, nationEntity);
             }
-            if (_selectedSecondaryNationId > 0 && _selectedSecondaryNationId != 0xFFFFFFFFUL)
+            // The id 0xFFFFFFFF removes the secondary nationality the load found.
+            if (_selectedSecondaryNationId > 0 && (_selectedSecondaryNationId != 0xFFFFFFFFUL || _loadedSecondaryNationality))
             {
-                _engine.SaveSecondaryNationality(detailsPtr, (uint)_selectedSecondaryNationId);
+                if (_engine.SaveSecondaryNationality(detailsPtr, (uint)_selectedSecondaryNationId))
+                    _loadedSecondaryNationality = _selectedSecondaryNationId != 0xFFFFFFFFUL;
             }
             if (_selectedCityId > 0)
             {
@@ -830,7 +833,10 @@ public partial class PlayerEditorView : UserControl
                     mem.WriteU64(shiftedBase + 648 + 128, cityEntity);
             }
 
+            // The birth year (+786) is the high half of the birth date (details +136), so the age
+            // box is written after the date; picking a date sets the age box to match.
             if (DpBirthDate.SelectedDate.HasValue) mem.WriteU32(detailsPtr + 136, FmDateHelper.ToFmDate(DpBirthDate.SelectedDate.Value));
+            if (int.TryParse(TxtAge.Text, out int age) && age > 0) mem.WriteU16(basePtr + 786, (ushort)(2026 - age));
             if (ushort.TryParse(TxtHeight.Text, out ushort height)) mem.WriteU16(basePtr + 558, height);
             if (byte.TryParse(TxtCaps.Text, out byte caps)) mem.WriteU8(shiftedBase + 648 + 308, caps);
             if (byte.TryParse(TxtGoals.Text, out byte goals)) mem.WriteU8(shiftedBase + 648 + 310, goals);

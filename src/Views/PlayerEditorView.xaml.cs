@@ -25,6 +25,8 @@ namespace FM26Studio.Views
         /// none.
         /// </summary>
         private ulong _selectedSecondaryNationId = 0xFFFFFFFFUL;
+        // Whether the load found a secondary nationality, so Save knows there is one to remove.
+        private bool _loadedSecondaryNationality;
         private ulong _selectedCityId = 0;
 
         // Cached reference lists for popup pickers — built once, reused across opens

@@ -448,6 +448,9 @@ public partial class StadiumEditorView : UserControl
         }
 
         TxtCurrentStandTitle.Text = stand.Name.ToUpperInvariant() + " (" + stand.CardinalLabel.ToUpperInvariant() + ")";
+        // Filled under the popup's guard, so the inspector's change handlers don't save the popup,
+        // which still holds the previous stand, into this one.
+        _isPopulatingPopup = true;
         TxtStandCapacity.Text = stand.Capacity.ToString("N0");
         TxtStandAge.Text = stand.Age.ToString();
         TxtStandCondition.Text = stand.Condition.ToString();
@@ -459,6 +462,7 @@ public partial class StadiumEditorView : UserControl
         ChkStandHasRoofSupport.IsChecked = stand.HasRoofSupport;
         ChkStandTempClosed.IsChecked = stand.IsTemporarilyClosed;
         ChkStandUnderConstruction.IsChecked = stand.IsUnderConstruction;
+        _isPopulatingPopup = false;
 
         HighlightSelectedStandButton(stand.StandIndex);
 

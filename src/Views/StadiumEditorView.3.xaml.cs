@@ -535,10 +535,10 @@ namespace FM26Studio.Views
                     if (uint.TryParse(TxtSocialFollowers.Text.Replace(",", "").Trim(), out uint followers))
                         _engine.Memory.WriteU32(sptr + 0xF0, followers);
 
-                    if (ushort.TryParse(TxtSocialStature.Text.Trim(), out ushort stature))
+                    if (ushort.TryParse(TxtSocialStature.Text.Replace(",", "").Trim(), out ushort stature))
                         _engine.Memory.WriteU16(sptr + 0xF4, stature);
 
-                    if (ushort.TryParse(TxtSocialTrendiness.Text.Trim(), out ushort trendiness))
+                    if (ushort.TryParse(TxtSocialTrendiness.Text.Replace(",", "").Trim(), out ushort trendiness))
                         _engine.Memory.WriteU16(sptr + 0xF6, trendiness);
 
                     // Supporter distribution shares are given a range of 0 to 100.

@@ -62,12 +62,36 @@ BOOL WriteProcessMemory(void *h, void *address, const void *buffer, size_t n, si
     return transfer(1, h, address, (void *)buffer, n, written);
 }
 
+/*
+ * In the calling process this maps fresh pages. In another process it hands out zeroed room,
+ * 16-byte aligned, from the file named heap that the game stand-in maps (stubs/fm.c): the first
+ * 8 bytes there hold the next free offset. NULL when the room is used up or no heap is mapped.
+ */
 void *VirtualAllocEx(void *h, void *address, size_t n, uint32_t type, uint32_t protect)
 {
     (void)address; (void)type; (void)protect;
-    if (handle_pid(h) != getpid()) return NULL;
-    void *m = mmap(NULL, n, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
-    return m == MAP_FAILED ? NULL : m;
+    if (handle_pid(h) == getpid()) {
+        void *m = mmap(NULL, n, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS, -1, 0);
+        return m == MAP_FAILED ? NULL : m;
+    }
+    char path[64], line[1024];
+    snprintf(path, sizeof path, "/proc/%d/maps", handle_pid(h));
+    FILE *f = fopen(path, "r");
+    if (!f) return NULL;
+    unsigned long lo = 0, hi = 0;
+    while (fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\n")] = 0;
+        size_t k = strlen(line);
+        if (k > 5 && strcmp(line + k - 5, "/heap") == 0 && sscanf(line, "%lx-%lx", &lo, &hi) == 2) break;
+        lo = 0;
+    }
+    fclose(f);
+    uint64_t next;
+    if (!lo || !transfer(0, h, (void *)lo, &next, 8, NULL)) return NULL;
+    if (next == 0) next = 16;
+    uint64_t end = next + ((n + 15) & ~(size_t)15);
+    if (end > hi - lo || !transfer(1, h, (void *)lo, &end, 8, NULL)) return NULL;
+    return (void *)(lo + next);
 }
 
 void *CreateToolhelp32Snapshot(uint32_t flags, int pid)

@@ -94,7 +94,8 @@ public class EditorTests
         var mem = _game.Memory;
         nint city = _game.Alloc(88);
         mem.WriteU32(city + 12, 4242);
-        mem.WriteU64(city + 24, (ulong)_game.Text("Oldton"));
+        nint oldName = _game.Text("Oldton");
+        mem.WriteU64(city + 24, (ulong)oldName);
 
         var c = _game.Engine.ReadCity((ulong)city)!;
         Assert.Equal("Oldton", c.Name);
@@ -106,5 +107,7 @@ public class EditorTests
 
         var back = _game.Engine.ReadCity((ulong)city)!;
         Assert.Equal(("Newport", 350.5f, (sbyte)9, (sbyte)4, 4242u), (back.Name, back.Altitude, back.InhabitantsRange, back.Attraction, back.UniqueId));
+        // A name longer than the stored one goes to a new buffer; the old one is not overrun.
+        Assert.NotEqual((ulong)oldName, mem.ReadU64(city + 24));
     }
 }

@@ -138,9 +138,9 @@ namespace FM26Studio.Core
             {
                 // In-place modify if buffer has capacity
                 int maxSize = ReadI32((nint)val);
-                // The leading int32 is taken as the room available, with at least 15 bytes
-                // assumed. So a stored 5 still lets 12 bytes be written in place.
-                if (maxSize > 0 && bytes.Length <= Math.Max(maxSize, 15))
+                // The leading int32 is taken as the room available. Text longer than the
+                // stored length goes to a new buffer instead.
+                if (maxSize > 0 && bytes.Length <= maxSize)
                 {
                     // Write order is length, then text, then a terminating NUL.
                     WriteU32((nint)val, (uint)bytes.Length);

@@ -1098,7 +1098,7 @@ namespace FM26Studio
             if (TabAgentsResult != null) TabAgentsResult.Visibility = string.IsNullOrEmpty(query) ? (_cachedAgents.Count > 0 ? Visibility.Visible : Visibility.Collapsed) : (agentsList.Count > 0 ? Visibility.Visible : Visibility.Collapsed);
             if (TabCitiesResult != null) TabCitiesResult.Visibility = string.IsNullOrEmpty(query) ? (_cachedCities.Count > 0 ? Visibility.Visible : Visibility.Collapsed) : (citiesList.Count > 0 ? Visibility.Visible : Visibility.Collapsed);
             // Auto-switch to first non-empty tab (keep home panel layout idle when no query!)
-            if (!string.IsNullOrEmpty(query) && nationsList.Any(n => n.Name.Equals(query, StringComparison.OrdinalIgnoreCase) || n.ThreeLetterName.Equals(query, StringComparison.OrdinalIgnoreCase)) && nationsList.Count > 0)
+            if (!string.IsNullOrEmpty(query) && nationsList.Any(n => string.Equals(n.Name, query, StringComparison.OrdinalIgnoreCase) || string.Equals(n.ThreeLetterName, query, StringComparison.OrdinalIgnoreCase)) && nationsList.Count > 0)
             {
                 SearchSubTabs.SelectedItem = TabNationsResult;
             }

@@ -158,6 +158,22 @@ public class ClubTests
         Assert.Equal((byte)3, mem.ReadU8(elements[1] + 0x2D));
     }
 
+    [Fact]
+    public void HumanManagerIsReadFromTheTeamThatHoldsHim()
+    {
+        // The club's first team has an AI manager; the human (a name at staff +1104) manages the
+        // team the search row points at.
+        nint club = _game.Alloc(0x200);
+        nint firstTeam = _game.Link(_game.Link(club + 0x18, 16), 0x90);
+        _game.Link(firstTeam + 128, 0x500);
+        nint team = _game.Alloc(0x90);
+        nint human = _game.Link(team + 128, 0x500);
+        _game.Memory.WriteU64(human + 1104 + 0x60, (ulong)_game.Text("Alex Human"));
+
+        var manager = _game.Engine.FindHumanManager(new[] { new ClubSearchResultItem { ClubName = "Town", BasePointer = club, TeamPointer = team } })!;
+        Assert.Equal((human, "Alex Human", "Town"), (manager.StaffBaseAddress, manager.FullName, manager.ClubName));
+    }
+
     // The engine writes the view's BtnSaveClub_Click calls.
     [Fact]
     public void SaveWritesTheBankBalanceAndSponsorValues()

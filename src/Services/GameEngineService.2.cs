@@ -454,7 +454,7 @@ public partial class GameEngineService
                     continue;
 
                 // Found human manager
-                var manager = ReadTeamManager((IntPtr)teamPtr, item.BasePointer);
+                var manager = ReadTeamManager((IntPtr)teamPtr, IntPtr.Zero);
                 if (manager != null)
                 {
                     manager.ClubName = item.ClubName;

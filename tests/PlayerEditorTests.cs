@@ -30,6 +30,11 @@ public class PlayerEditorTests
 
         _game.Engine.SaveSpokenLanguage(lang.EntryAddress, 9);
         Assert.Equal(9, Assert.Single(_game.Engine.ReadSpokenLanguages(person)).Proficiency);
+
+        // No entity in the game's pool speaks German, so the change is refused and nothing written.
+        Assert.False(_game.Engine.ReplaceSpokenLanguage(lang.EntryAddress, 3, 2));
+        var back = Assert.Single(_game.Engine.ReadSpokenLanguages(person));
+        Assert.Equal(("Spanish", 9), (back.LanguageName, (int)back.Proficiency));
     }
 
     // The editor's Remove then Save: the id 0xFFFFFFFF takes the secondary nationality's row

@@ -705,11 +705,14 @@ public partial class GameEngineService
         {
             // 1. Scan live natlang vector pool to find a valid pointer for target language name
             ulong targetLangPtr = FindLanguageEntityPointer(targetLanguageId);
-            // When no language pointer is found, the pointer write is skipped but the proficiency
-            // is still written and true is returned.
+            // When no language pointer is found, nothing is written and false is returned.
             if (targetLangPtr >= 0x10000 && targetLangPtr <= 0x7FFFFFFFFFFF)
             {
                 Memory.WriteU64(entryAddress, targetLangPtr);
+            }
+            else
+            {
+                return false;
             }
 
             // 2. Write proficiency level (0-10) at offset 08

@@ -1334,8 +1334,8 @@ public partial class StaffEditorView : UserControl
             if (picker.ShowDialog() == true && picker.SelectedItem != null && lang.EntryAddress != IntPtr.Zero && _engine.IsAttached)
             {
                 // The replacement is written with proficiency 10 straight away. The row text is
-                // updated only when the write was attempted.
-                _engine.ReplaceSpokenLanguage(lang.EntryAddress, (uint)picker.SelectedItem.Id, 10);
+                // updated only when the write succeeded.
+                if (!_engine.ReplaceSpokenLanguage(lang.EntryAddress, (uint)picker.SelectedItem.Id, 10)) return;
                 lang.LanguageName = picker.SelectedItem.Name;
                 lang.Proficiency = 10;
             }

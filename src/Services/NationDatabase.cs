@@ -20,7 +20,7 @@ public static class NationDatabase
     /// Continents and falls in 5–105, so it gives "Africa". Any code outside every range, including
     /// 0 and the large codes, ends at the final "Europe".
     /// </summary>
-    public static string GetContinent(uint id) => Continents.TryGetValue(id, out var cont) ? cont : (id is >= 750 and <= 850 ? "Europe" : id is >= 1640 and <= 1660 ? "South America" : id is >= 5 and <= 105 ? "Africa" : id is >= 106 and <= 200 ? "Asia" : id is >= 350 and <= 450 ? "North America" : id is >= 490 and <= 550 ? "Oceania" : "Europe");
+    public static string GetContinent(uint id) => Continents.TryGetValue(id, out var cont) ? cont : (id is >= 750 and <= 850 ? "Europe" : id is >= 1640 and <= 1660 ? "South America" : id is >= 5 and <= 105 ? "Africa" : id is >= 106 and <= 200 ? "Asia" : id is >= 350 and <= 450 ? "North America" : id is >= 1435 and <= 1444 ? "Oceania" : "Europe");
     /// <summary>
     /// There is no range fallback here. Any code without an entry, including 0, gives "-".
     /// </summary>
@@ -101,10 +101,10 @@ public static class NationDatabase
     /// </summary>
     private static readonly Dictionary<uint, string> Capitals = new()
     {
-        {765, "London"}, {766, "Edinburgh"}, {767, "Cardiff"}, {768, "Belfast"}, {769, "Paris"}, {771, "Berlin"}, {776, "Rome"}, {784, "Amsterdam"}, {796, "Madrid"}, 
-        {788, "Lisbon"}, {756, "Brussels"}, {755, "Vienna"}, {798, "Bern"}, {799, "Ankara"}, {761, "Zagreb"}, {763, "Copenhagen"}, {785, "Oslo"}, {797, "Stockholm"}, 
-        {764, "Helsinki"}, {772, "Athens"}, {787, "Warsaw"}, {762, "Prague"}, {800, "Kyiv"}, {790, "Bucharest"}, {773, "Budapest"}, {791, "Moscow"}, {1647, "Buenos Aires"}, 
-        {1649, "Brasília"}, {1656, "Montevideo"}, {1651, "Bogotá"}, {1650, "Santiago"}, {399, "Washington, D.C."}, {397, "Mexico City"}, {394, "Ottawa"}, {116, "Tokyo"}, 
-        {135, "Seoul"}, {133, "Riyadh"}, {108, "Canberra"}, {110, "Beijing"}, {16, "Cairo"}, {38, "Abuja"}, {41, "Dakar"}, {34, "Rabat"}, {45, "Pretoria"}, {500, "Wellington"}
+        {765, "London"}, {793, "Edinburgh"}, {801, "Cardiff"}, {785, "Belfast"}, {769, "Paris"}, {771, "Berlin"}, {776, "Rome"}, {784, "Amsterdam"}, {796, "Madrid"}, 
+        {788, "Lisbon"}, {757, "Brussels"}, {755, "Vienna"}, {798, "Bern"}, {799, "Ankara"}, {761, "Zagreb"}, {764, "Copenhagen"}, {786, "Oslo"}, {797, "Stockholm"}, 
+        {768, "Helsinki"}, {772, "Athens"}, {787, "Warsaw"}, {763, "Prague"}, {800, "Kyiv"}, {790, "Bucharest"}, {773, "Budapest"}, {791, "Moscow"}, {1649, "Buenos Aires"}, 
+        {1651, "Brasília"}, {1657, "Montevideo"}, {1653, "Bogotá"}, {1652, "Santiago"}, {390, "Washington, D.C."}, {379, "Mexico City"}, {364, "Ottawa"}, {116, "Tokyo"}, 
+        {135, "Seoul"}, {133, "Riyadh"}, {1435, "Canberra"}, {110, "Beijing"}, {16, "Cairo"}, {38, "Abuja"}, {41, "Dakar"}, {34, "Rabat"}, {45, "Pretoria"}, {1438, "Wellington"}
     };
 }

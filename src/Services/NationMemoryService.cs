@@ -471,7 +471,7 @@ namespace FM26Studio.Services
                 nint teamBasePtr = ResolveTeamBasePointer(nationUid, nationBasePtr);
                 if (teamBasePtr == IntPtr.Zero || !IsCanonical((ulong)teamBasePtr.ToInt64())) return null;
 
-                int rowId = (int)_memory.ReadU32(teamBasePtr + 0x08);
+                int rowId = (int)_memory.ReadU32(teamBasePtr + 0x0C);
                 int uid = (int)_memory.ReadU32(teamBasePtr + 0x10);
                 // When the team holds no uid, the requested nation uid is used instead.
                 if (uid == 0) uid = (int)nationUid;
@@ -843,6 +843,11 @@ namespace FM26Studio.Services
         {
             // Checks run in order and the first match wins. The "EU" test is a case-insensitive
             // substring match, so it also matches longer words that contain those letters.
+            if (name.Contains("EEA", StringComparison.OrdinalIgnoreCase) ||
+                name.Contains("EFTA", StringComparison.OrdinalIgnoreCase) ||
+                name.Contains("Free Trade Association", StringComparison.OrdinalIgnoreCase))
+                return "European Economic Area / EFTA";
+
             if (name.Contains("EU", StringComparison.OrdinalIgnoreCase) ||
                 name.Contains("European Union", StringComparison.OrdinalIgnoreCase) ||
                 name.Contains("Freedom of Movement", StringComparison.OrdinalIgnoreCase))
@@ -850,11 +855,6 @@ namespace FM26Studio.Services
 
             if (name.Contains("Cotonou", StringComparison.OrdinalIgnoreCase))
                 return "Cotonou Agreement (ACP Nations)";
-
-            if (name.Contains("EEA", StringComparison.OrdinalIgnoreCase) ||
-                name.Contains("EFTA", StringComparison.OrdinalIgnoreCase) ||
-                name.Contains("Free Trade Association", StringComparison.OrdinalIgnoreCase))
-                return "European Economic Area / EFTA";
 
             if (name.Contains("Overseas", StringComparison.OrdinalIgnoreCase))
                 return "Overseas Territories Free Movement";

@@ -70,7 +70,7 @@ namespace FM26Studio.Services
 
             // Plan C must differ in formation from both A and B, otherwise it is dropped and a
             // filler takes its place.
-            if (planCRec.Formation != planA.Formation && planCRec.Formation != planB.Formation) blueprints.Add(planCRec);
+            if (planCRec != null && planCRec.Formation != planA.Formation && planCRec.Formation != planB.Formation) blueprints.Add(planCRec);
             if (blueprints.Count == 3) return blueprints;
 
             // 4. DIVERSE FILLERS
@@ -171,7 +171,7 @@ namespace FM26Studio.Services
         /// The presets never set EffectiveScore, so they stay at 0 and only win if the evaluated
         /// pick fails the condition or scores below 0. OrderByDescending is stable, so on equal
         /// scores the evaluated pick, listed first, wins. If no candidate satisfies the condition,
-        /// First throws InvalidOperationException.
+        /// null is returned so callers can fall back.
         /// </summary>
         private OptimalTacticalRecommendation FindBestTacticWithStylePriority(List<Player> squad, Func<OptimalTacticalRecommendation, bool>? condition)
         {
@@ -188,7 +188,7 @@ namespace FM26Studio.Services
              };
              
              // A null condition admits all four candidates.
-             return options.Where(o => condition == null || condition(o)).OrderByDescending(p => p.EffectiveScore).First();
+             return options.Where(o => condition == null || condition(o)).OrderByDescending(p => p.EffectiveScore).FirstOrDefault();
         }
 
         /// <summary>

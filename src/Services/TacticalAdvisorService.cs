@@ -70,7 +70,7 @@ namespace FM26Studio.Services
             {
                 return new List<string> { "Deep-Lying Playmaker", "Ball-Winning Midfielder", "Defensive Midfielder", "Segundo Volante", "Anchor", "Half Back", "Roaming Playmaker" };
             }
-            else if (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL"))
+            else if (!u.Contains("AMC") && (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL")))
             {
                 return new List<string> { "Box-to-Box Midfielder", "Mezzala", "Advanced Playmaker", "Central Midfielder", "Deep-Lying Playmaker", "Ball-Winning Midfielder", "Carrilero" };
             }
@@ -209,7 +209,7 @@ namespace FM26Studio.Services
             if (u.Contains("DC") || u.Contains("CB") || u.Contains("DCR") || u.Contains("DCL") || u.Contains("SW")) return new List<string> { "Centre-Back", "Advanced Centre-Back", "Ball-Playing Centre-Back", "No-Nonsense Centre-Back" };
             if (u.Contains("DR") || u.Contains("DL") || u.Contains("WB") || u.Contains("WBR") || u.Contains("WBL")) return new List<string> { "Full-Back", "Wing-Back", "Inside Wing-Back", "Inside Full-Back", "Playmaking Wing-Back" };
             if (u.Contains("DM") || u.Contains("DMR") || u.Contains("DML")) return new List<string> { "Defensive Midfielder", "Deep-Lying Playmaker", "Box-To-Box Midfielder", "Half Back", "Box-To-Box Playmaker" };
-            if (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL")) return new List<string> { "Central Midfielder", "Attacking Midfielder", "Advanced Playmaker", "Wide Central Midfielder", "Channel Midfielder", "Midfield Playmaker" };
+            if (!u.Contains("AMC") && (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL"))) return new List<string> { "Central Midfielder", "Attacking Midfielder", "Advanced Playmaker", "Wide Central Midfielder", "Channel Midfielder", "Midfield Playmaker" };
             if (u.Contains("AMC") || u.Contains("AMCR") || u.Contains("AMCL")) return new List<string> { "Attacking Midfielder", "Advanced Playmaker", "Free Role", "Second Striker", "Channel Midfielder" };
             if (u.Contains("AMR") || u.Contains("AML") || u.Contains("MR") || u.Contains("ML") || u.Contains("RW") || u.Contains("LW")) return new List<string> { "Winger", "Inside Forward", "Playmaking Winger", "Wide Forward", "Inside Winger" };
             if (u.Contains("ST") || u.Contains("STR") || u.Contains("STL") || u.Contains("CF") || u.Contains("FC")) return new List<string> { "Deep-Lying Forward", "Centre Forward", "Target Forward", "Poacher", "Channel Forward", "False Nine" };
@@ -225,7 +225,7 @@ namespace FM26Studio.Services
             if (u.Contains("DC") || u.Contains("CB") || u.Contains("DCR") || u.Contains("DCL") || u.Contains("SW")) return new List<string> { "Centre-Back", "Stopping Centre-Back", "Covering Centre-Back" };
             if (u.Contains("DR") || u.Contains("DL") || u.Contains("WB") || u.Contains("WBR") || u.Contains("WBL")) return new List<string> { "Full-Back", "Pressing Full-Back", "Holding Full-Back" };
             if (u.Contains("DM") || u.Contains("DMR") || u.Contains("DML")) return new List<string> { "Defensive Midfielder", "Dropping Defensive Midfielder", "Screening Defensive Midfielder" };
-            if (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL")) return new List<string> { "Central Midfielder", "Pressing Central Midfielder", "Screening Central Midfielder", "Wide Covering Central Midfielder" };
+            if (!u.Contains("AMC") && (u.Contains("MC") || u.Contains("MCR") || u.Contains("MCL"))) return new List<string> { "Central Midfielder", "Pressing Central Midfielder", "Screening Central Midfielder", "Wide Covering Central Midfielder" };
             if (u.Contains("AMC") || u.Contains("AMCR") || u.Contains("AMCL")) return new List<string> { "Central Midfielder", "Pressing Central Midfielder", "Screening Central Midfielder" };
             if (u.Contains("AMR") || u.Contains("AML") || u.Contains("MR") || u.Contains("ML") || u.Contains("RW") || u.Contains("LW")) return new List<string> { "Wide Midfielder", "Tracking Wide Midfielder", "Wide Outlet Wide Midfielder" };
             if (u.Contains("ST") || u.Contains("STR") || u.Contains("STL") || u.Contains("CF") || u.Contains("FC")) return new List<string> { "Centre Forward", "Tracking Centre Forward", "Central Outlet Centre Forward" };

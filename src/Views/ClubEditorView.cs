@@ -61,8 +61,8 @@ public partial class ClubEditorView : UserControl
                 : new List<Player>();
 
             // Our side's average CA, taken over filled slots only, e.g. eleven players totalling
-            // 1320 give 120. It is 110 when there is no lineup.
-            double avgCa = _currentTacticalReport?.Lineup?.Count > 0
+            // 1320 give 120. It is 110 when no slot is filled.
+            double avgCa = _currentTacticalReport?.Lineup?.Any(l => l.SelectedPlayer != null) == true
                 ? _currentTacticalReport.Lineup.Where(l => l.SelectedPlayer != null).Average(l => (double)l.SelectedPlayer.Ca)
                 : 110d;
 

@@ -384,33 +384,33 @@ namespace FM26Studio.Views
                 // every finance field keeps whatever text it had before.
                 if (financePtr > 0x1000000000)
                 {
-                    // Each budget field is read as 4 raw bytes and converted through BitConverter,
-                    // so it depends on ReadBytes returning at least 4 bytes.
-                    int transferBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x7D0), 4) ?? Array.Empty<byte>(), 0);
+                    // Each budget field is read as 4 raw bytes and converted through BitConverter;
+                    // a failed read shows 0.
+                    int transferBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x7D0), 4) ?? new byte[4], 0);
                     TxtTransferBudget.Text = transferBudget.ToString("N0");
 
-                    int remainingTransferBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x7CC), 4) ?? Array.Empty<byte>(), 0);
+                    int remainingTransferBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x7CC), 4) ?? new byte[4], 0);
                     TxtRemainingBudget.Text = remainingTransferBudget.ToString("N0");
 
                     byte transferRevPct = mem.ReadU8((nint)financePtr + 0x7D8);
                     TxtTransferRevenuePct.Text = transferRevPct.ToString();
 
-                    int wageBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x820), 4) ?? Array.Empty<byte>(), 0);
+                    int wageBudget = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x820), 4) ?? new byte[4], 0);
                     TxtWageBudget.Text = wageBudget.ToString("N0");
 
-                    int currentWageTotal = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x828), 4) ?? Array.Empty<byte>(), 0);
+                    int currentWageTotal = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x828), 4) ?? new byte[4], 0);
                     TxtCurrentWageTotal.Text = currentWageTotal.ToString("N0");
 
-                    int currentWageBonuses = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x82C), 4) ?? Array.Empty<byte>(), 0);
+                    int currentWageBonuses = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x82C), 4) ?? new byte[4], 0);
                     TxtCurrentWageBonuses.Text = currentWageBonuses.ToString("N0");
 
-                    int maxWageAllowed = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x824), 4) ?? Array.Empty<byte>(), 0);
+                    int maxWageAllowed = BitConverter.ToInt32(mem.ReadBytes((IntPtr)(financePtr + 0x824), 4) ?? new byte[4], 0);
                     TxtMaxWageAllowed.Text = maxWageAllowed.ToString("N0");
 
-                    float avgSeasonTicketPrice = BitConverter.ToSingle(mem.ReadBytes((IntPtr)(financePtr + 0x1C), 4) ?? Array.Empty<byte>(), 0);
+                    float avgSeasonTicketPrice = BitConverter.ToSingle(mem.ReadBytes((IntPtr)(financePtr + 0x1C), 4) ?? new byte[4], 0);
                     TxtAvgSeasonTicketPrice.Text = avgSeasonTicketPrice.ToString("0.00");
 
-                    float avgMatchTicketPrice = BitConverter.ToSingle(mem.ReadBytes((IntPtr)(financePtr + 0x18), 4) ?? Array.Empty<byte>(), 0);
+                    float avgMatchTicketPrice = BitConverter.ToSingle(mem.ReadBytes((IntPtr)(financePtr + 0x18), 4) ?? new byte[4], 0);
                     TxtAvgMatchTicketPrice.Text = avgMatchTicketPrice.ToString("0.00");
                     
                     byte benefactorBehaviour = mem.ReadU8((nint)financePtr + 0x3C);

@@ -38,8 +38,7 @@ namespace FM26Studio.Views
             PrizeMoneyGrid.ItemsSource = _prizeMoney;
 
             LoadDataFromMemory();
-            _ = LoadStandingsAsync();
-            _ = LoadPrizeMoneyAsync();
+            _ = LoadStandingsThenPrizeMoneyAsync();
         }
  
         public void LoadDataFromMemory()
@@ -127,8 +126,7 @@ namespace FM26Studio.Views
             try
             {
                 // The count is taken when this starts. In the constructor and on Reload this runs
-                // while LoadStandingsAsync is still awaiting its read, so the count is whatever
-                // the previous load left, or zero on first open.
+                // after LoadStandingsAsync has finished, so the count reflects the latest standings.
                 var teamCount = _standings.Count;
                 var list = await Task.Run(() => _engine.ReadLeaguePrizeMoney(_competition.BasePointer, teamCount));
                 _prizeMoney.Clear();
@@ -149,11 +147,16 @@ namespace FM26Studio.Views
             }
         }
  
+        private async Task LoadStandingsThenPrizeMoneyAsync()
+        {
+            await LoadStandingsAsync();
+            await LoadPrizeMoneyAsync();
+        }
+
         private void BtnReload_Click(object sender, RoutedEventArgs e)
         {
             LoadDataFromMemory();
-            _ = LoadStandingsAsync();
-            _ = LoadPrizeMoneyAsync();
+            _ = LoadStandingsThenPrizeMoneyAsync();
         }
  
         private void BtnSave_Click(object sender, RoutedEventArgs e)

@@ -245,9 +245,8 @@ public partial class PlayerEditorView : UserControl
                 TxtBonusAssist.Text = "0";
                 TxtSquadNumber.Text = "-";
                 TxtAgentFees.Text = "0";
-                DpBirthDate.SelectedDate = null;
-                DpJoinedTeam.SelectedDate = null;
-                DpMovedNation.SelectedDate = null;
+                TxtBonusCleanSheet.Text = "0";
+                TxtRelegationWageDrop.Text = "0";
                 ChkListed.IsChecked = false;
                 ChkListedByRequest.IsChecked = false;
                 ChkNotForSale.IsChecked = false;
@@ -607,6 +606,7 @@ public partial class PlayerEditorView : UserControl
             // Reset defaults first
             TxtBonusAppearance.Text = "0";
             TxtBonusGoal.Text = "0";
+            TxtBonusAssist.Text = "0";
             TxtBonusCleanSheet.Text = "0";
             TxtBonusUnusedSub.Text = "0";
             TxtBonusLandmarkGoal.Text = "0";

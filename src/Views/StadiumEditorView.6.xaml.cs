@@ -245,8 +245,8 @@ public partial class StadiumEditorView : UserControl
         double z = Math.Sign(sinT) * bRadius * Math.Pow(absS, 2.0 / nExp);
         
         // Outward normal
-        double dx_dtheta = Math.Sign(cosT) * Math.Pow(absC, nExp - 1.0) / aRadius;
-        double dz_dtheta = Math.Sign(sinT) * Math.Pow(absS, nExp - 1.0) / bRadius;
+        double dx_dtheta = Math.Sign(cosT) * Math.Pow(absC, 2.0 * (nExp - 1.0) / nExp) / aRadius;
+        double dz_dtheta = Math.Sign(sinT) * Math.Pow(absS, 2.0 * (nExp - 1.0) / nExp) / bRadius;
         
         double nx = dx_dtheta;
         double nz = dz_dtheta;

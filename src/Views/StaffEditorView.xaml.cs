@@ -146,10 +146,10 @@ public partial class StaffEditorView : UserControl
     /// </summary>
     private void BtnCopyInPossession_Click(object sender, RoutedEventArgs e)
     {
-        CmbFormPrefOop.SelectedItem = CmbFormPref.SelectedItem;
-        CmbFormSecondOop.SelectedItem = CmbFormSecond.SelectedItem;
-        CmbFormDefOop.SelectedItem = CmbFormDef.SelectedItem;
-        CmbFormAttOop.SelectedItem = CmbFormAtt.SelectedItem;
+        SetFormationValue(CmbFormPrefOop, GetFormationValue(CmbFormPref));
+        SetFormationValue(CmbFormSecondOop, GetFormationValue(CmbFormSecond));
+        SetFormationValue(CmbFormDefOop, GetFormationValue(CmbFormDef));
+        SetFormationValue(CmbFormAttOop, GetFormationValue(CmbFormAtt));
     }
 
     /// <summary>

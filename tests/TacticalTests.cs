@@ -12,7 +12,7 @@ public class TacticalTests
 
     public TacticalTests(GameStandIn game) => _game = game;
 
-    // Offsets as AnalyzePlayer reads them (TacticalAdvisorService.3.cs); attributes are raw 0-100.
+    // Offsets as AnalyzePlayer reads them (TacticalAdvisorService.StylesAndPlayerAnalysis.cs); attributes are raw 0-100.
     private const int RatingDC = 339, RatingDR = 340, RatingST = 348;
     private static readonly int[] Attacking = { 353, 357, 403, 389, 385, 368, 369, 374, 373 }; // Finishing, OffTheBall, Composure, Pace, Acceleration, Anticipation, Decisions, Technique, FirstTouch
     private static readonly int[] Defending = { 360, 356, 371, 354, 387, 390 };               // Tackling, Marking, Positioning, Heading, Strength, JumpingReach

@@ -25,7 +25,7 @@ namespace FM26Studio.Models
     }
 
     /// <summary>
-    /// Nation byte +491 (GameEngineService.6.cs: 0 reads as Accumulative, saved as the enum value).
+    /// Nation byte +491 (GameEngineService.CompetitionsAndNations.cs: 0 reads as Accumulative, saved as the enum value).
     /// </summary>
     public enum GainNationalityType : byte
     {

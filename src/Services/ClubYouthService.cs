@@ -6,14 +6,14 @@ namespace FM26Studio.Services;
 
 /// <summary>
 /// Youth academy settings of a club: bytes of the facilities object at club +0x100, laid out as
-/// HydrateClubDetails reads them (GameEngineService.cs:722-742, offsets in Club.cs:52-64).
+/// HydrateClubDetails reads them (GameEngineService.cs, offsets in Club.cs).
 /// The upgrade flag's offset (Club.OffsetYouthUpgradeFlag, +0x121) is the byte that holds the
-/// club's ownership type (GameEngineService.cs:799, 2.cs:100), so, as in HydrateClubDetails, the
-/// flag is never read (always 0) and never written.
+/// club's ownership type (GameEngineService.cs, GameEngineService.Staff.cs), so, as in
+/// HydrateClubDetails, the flag is never read (always 0) and never written.
 /// </summary>
 public class ClubYouthService
 {
-    // Player potential ability, as the player editor reads it (PlayerEditorView.3.xaml.cs:43).
+    // Player potential ability, as the player editor reads it (PlayerEditorView.LoadAndSave.cs).
     private const int OffsetPlayerPa = 614;
 
     private readonly GameEngineService _engine;

@@ -18,7 +18,7 @@ public partial class GameEngineService
 
     /// <summary>
     /// A player's contract: the pointer at player +648 +StructShift +168, else at player +816, as
-    /// HydrateSquadDetails reads it (GameEngineService.3.cs:421-445). The player editor reads its
+    /// HydrateSquadDetails reads it (GameEngineService.DetailsAndCities.cs). The player editor reads its
     /// dates, wage and transfer fields from the same object. Zero when there is none.
     /// </summary>
     public nint ResolvePlayerContract(nint playerPtr, int structShift = 0)
@@ -31,7 +31,7 @@ public partial class GameEngineService
 
     /// <summary>
     /// The club's teams: up to 8 pointers in the array at club +0x18, ending at the first one out
-    /// of range, as the club editor walks them (ClubEditorView.xaml.cs:192-202).
+    /// of range, as the club editor walks them (ClubEditorView.xaml.cs).
     /// </summary>
     public List<nint> ReadClubTeams(nint clubPtr)
     {
@@ -50,7 +50,7 @@ public partial class GameEngineService
 
     /// <summary>
     /// The player pointers of a team: the vector at team +0x38/+0x40, at most 0x400 bytes
-    /// (ClubEditorView.xaml.cs:204-219).
+    /// (ClubEditorView.xaml.cs).
     /// </summary>
     public List<nint> ReadTeamPlayerAddresses(nint teamPtr)
     {

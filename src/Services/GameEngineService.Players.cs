@@ -22,7 +22,7 @@ namespace FM26Studio.Services
         /// <summary>
         /// Reads every player of the entity list whose begin/end pair sits at ModuleBase +
         /// 0x4E49678 / + 0x4E49680, the list FindNationEntityPointer and the city scans walk
-        /// (GameEngineService.3.cs:487, 648). Entries with no readable player are skipped. Progress
+        /// (GameEngineService.DetailsAndCities.cs). Entries with no readable player are skipped. Progress
         /// runs from 0 to 100; detached or with an empty list the result is empty.
         /// </summary>
         public async Task<List<Player>> ScanPlayersAsync(IProgress<int> progress)
@@ -89,7 +89,7 @@ namespace FM26Studio.Services
                 string nation = ResolveNationEntityName(Memory.ReadU64(person + 104));
 
                 // Uid, CA, PA and birth year where the player editor reads them
-                // (PlayerEditorView.3.xaml.cs:41-44: +660, +612, +614, +786); the uid and the
+                // (PlayerEditorView.LoadAndSave.cs: +660, +612, +614, +786); the uid and the
                 // birth year are person fields (+12, +138), so they move with the shift.
                 ushort ca = Memory.ReadU16(playerPtr + 612);
                 ushort pa = Memory.ReadU16(playerPtr + 614);

@@ -8,7 +8,7 @@ namespace FM26Studio.Services;
 /// <summary>
 /// The bonuses and clauses in the contracts of a club's squad. Each contract holds a vector of
 /// 8-byte entries at contract +104/+112: u32 amount at +0, u16 extra value at +4, u16 type at
-/// +6, as the player editor reads and writes them (PlayerEditorView.3.xaml.cs:621-676, 702-758).
+/// +6, as the player editor reads and writes them (PlayerEditorView.LoadAndSave.cs).
 /// </summary>
 public class PlayerClauseService
 {
@@ -54,7 +54,7 @@ public class PlayerClauseService
         if (engine == null || !engine.IsAttached || clubPtr == IntPtr.Zero) return clauses;
 
         var mem = engine.Memory;
-        // The club's name, as SaveClubIdentityDetails reads it (GameEngineService.2.cs:35).
+        // The club's name, as SaveClubIdentityDetails reads it (GameEngineService.Staff.cs).
         string clubName = mem.ReadSubObjectString((ulong)clubPtr.ToInt64() + 192);
 
         foreach (var playerPtr in engine.ReadClubSquadAddresses(clubPtr))

@@ -12,9 +12,9 @@ namespace FM26Studio.Services
     public class PlayerFreezer
     {
         // Attribute blocks past StructShift, as Player.ReadScaledAttribute reads them: the scaled
-        // attributes 351-404 and the direct ones 760-767 (PlayerEditorView.2.xaml.cs:64-146).
+        // attributes 351-404 and the direct ones 760-767 (PlayerEditorView.AttributesAndOlderVersions.cs).
         private static readonly (int Offset, int Length)[] AttributeBlocks = { (351, 54), (760, 8) };
-        // Condition, sharpness and morale (PlayerEditorView.3.xaml.cs:137-140).
+        // Condition, sharpness and morale (PlayerEditorView.LoadAndSave.cs).
         private static readonly (int Offset, int Length)[] StateFields = { (600, 2), (604, 2), (620, 1) };
 
         private const int WriteBackIntervalMs = 500;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace FM26Studio.Services
 {
     /// <summary>
-    /// Team playing style. The order is the catalogue's (TacticalAdvisorService.3.cs), since the
+    /// Team playing style. The order is the catalogue's (TacticalAdvisorService.StylesAndPlayerAnalysis.cs), since the
     /// recommenders loop over Enum.GetValues and keep the earlier style on a tie.
     /// </summary>
     public enum TacticalStyle

@@ -8,7 +8,7 @@ namespace FM26Studio.Services;
 
 /// <summary>
 /// Transfer activity of a club's squad. A deal is the pending transfer held in a player's
-/// contract, at the offsets the player editor reads (PlayerEditorView.3.xaml.cs:150-193):
+/// contract, at the offsets the player editor reads (PlayerEditorView.LoadAndSave.cs):
 /// wage +0x20, started +0x44, expiry +0x48, transfer status +0x224, activity +0x228 and the
 /// future club's uid +0x22C. The program shows no place for a deal's fee, so the fee is neither
 /// read nor written.

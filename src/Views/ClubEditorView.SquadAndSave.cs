@@ -15,7 +15,7 @@ namespace FM26Studio.Views
         // generation.
         private const int YouthIntakeMaxAge = 18;
 
-        // Contract dates, as the player editor reads them (PlayerEditorView.3.xaml.cs:163-166).
+        // Contract dates, as the player editor reads them (PlayerEditorView.LoadAndSave.cs).
         private const int OffsetContractStarted = 0x44;
         private const int OffsetContractExpiry = 0x48;
 

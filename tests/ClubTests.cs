@@ -174,6 +174,22 @@ public class ClubTests
         Assert.Equal((human, "Alex Human", "Town"), (manager.StaffBaseAddress, manager.FullName, manager.ClubName));
     }
 
+    [Fact]
+    public void ClubSearchFiltersEachFacilityOnItsOwnByte()
+    {
+        // Training facilities at club +0x100 → +0x118; corporate at club +0x150 → +0x8B5.
+        nint club = _game.Alloc(0x200);
+        _game.Memory.WriteU8(_game.Link(club + 0x100, 0x200) + 0x118, 5);
+        _game.Memory.WriteU8(_game.Link(club + 0x150, 0x900) + 0x8B5, 17);
+        var clubs = new[] { new ClubSearchResultItem { ClubName = "Town", BasePointer = club } };
+
+        var search = new SearchFilterViewModel();
+        search.ClubCorporateFacilities.Min = 15;
+        Assert.Single(search.ClubEngine.Apply(clubs));
+        search.ClubTrainingFacilities.Max = 4;
+        Assert.Empty(search.ClubEngine.Apply(clubs));
+    }
+
     // The engine writes the view's BtnSaveClub_Click calls.
     [Fact]
     public void SaveWritesTheBankBalanceAndSponsorValues()

@@ -45,9 +45,10 @@ namespace FM26Studio.Models
         public bool IsFemale { get; set; }
         /// <summary>
         /// Returns -1 when the club, engine or facilities pointer is unavailable. Otherwise it
-        /// returns one byte (0–255), so -1 never collides with a real value.
+        /// returns one byte (0–255), so -1 never collides with a real value. The block is the
+        /// facilities object at club +0x100 unless another club slot is given.
         /// </summary>
-        public int ReadFacility(int offset)
+        public int ReadFacility(int offset, int block = 256)
         {
             if (BasePointer == IntPtr.Zero)
                 return -1;
@@ -56,8 +57,8 @@ namespace FM26Studio.Models
             if (ge == null || !ge.IsAttached)
                 return -1;
 
-            // Read facilities block pointer from club model (+ 0x100)
-            ulong facilitiesPtr = ge.Memory.ReadU64(BasePointer + 256);
+            // Read the block pointer from the club model (+ 0x100 unless given)
+            ulong facilitiesPtr = ge.Memory.ReadU64(BasePointer + block);
             // Rejects anything below 64 KiB or above 0x7FFFFFFFFFFF (2^47 - 1, the top of the
             // 64-bit user-mode address range), so a null, small or garbage value read from the
             // club returns -1 instead of being dereferenced.

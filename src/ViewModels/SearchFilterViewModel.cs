@@ -936,9 +936,10 @@ namespace FM26Studio.ViewModels
             ClubManager = new TextFilterCriterion<ClubSearchResultItem>("Manager", c => c.Manager);
             ClubReputation = new RangeFilterCriterion<ClubSearchResultItem, int>("Reputation", c => c.Reputation, minRange: 0, maxRange: 10000, sliderColumnOffset: 130, inputColumnWidth: 48);
             ClubPlayerCount = new RangeFilterCriterion<ClubSearchResultItem, int>("Player Count", c => c.PlayerCount, minRange: 0, maxRange: 200, sliderColumnOffset: 130, inputColumnWidth: 48);
-            // Five facility criteria use minRange -1 instead of 0. "Youth Importance" and "Morale"
-            // start at 0.
-            ClubCorporateFacilities = new RangeFilterCriterion<ClubSearchResultItem, int>("Corporate Facilities", c => c.ReadFacility(280), minRange: -1, maxRange: 20, sliderColumnOffset: 130, inputColumnWidth: 48);
+            // Corporate facilities sit in the finance block (club +0x150, +0x8B5), the others in the
+            // facilities block. Five facility criteria use minRange -1 instead of 0. "Youth
+            // Importance" and "Morale" start at 0.
+            ClubCorporateFacilities = new RangeFilterCriterion<ClubSearchResultItem, int>("Corporate Facilities", c => c.ReadFacility(2229, 336), minRange: -1, maxRange: 20, sliderColumnOffset: 130, inputColumnWidth: 48);
             ClubTrainingFacilities = new RangeFilterCriterion<ClubSearchResultItem, int>("Training Facilities", c => c.ReadFacility(280), minRange: -1, maxRange: 20, sliderColumnOffset: 130, inputColumnWidth: 48);
             ClubYouthFacilities = new RangeFilterCriterion<ClubSearchResultItem, int>("Youth Facilities", c => c.ReadFacility(291), minRange: -1, maxRange: 20, sliderColumnOffset: 130, inputColumnWidth: 48);
             ClubJuniorCoaching = new RangeFilterCriterion<ClubSearchResultItem, int>("Junior Coaching", c => c.ReadFacility(292), minRange: -1, maxRange: 20, sliderColumnOffset: 130, inputColumnWidth: 48);

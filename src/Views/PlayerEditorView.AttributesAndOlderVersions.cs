@@ -282,7 +282,8 @@ namespace FM26Studio.Views
 
                 // Mental (scaled):
                 Attr_Aggression.Text     = FormatAbility(attrData[0x12]);
-                Attr_Anticipation.Text   = FormatAbility(attrData[0x08]);
+                // Anticipation's and Vision's bytes in this layout are unknown: shown as "-".
+                Attr_Anticipation.Text   = "-";
                 Attr_Bravery.Text        = FormatAbility(attrData[0x13]);
                 Attr_Composure.Text      = FormatAbility(attrData[0x06]);
                 Attr_Concentration.Text  = FormatAbility(attrData[0x16]);
@@ -293,7 +294,7 @@ namespace FM26Studio.Views
                 Attr_OffTheBall.Text     = FormatAbility(attrData[0x11]);
                 Attr_Positioning.Text    = FormatAbility(attrData[0x1D]);
                 Attr_Teamwork.Text       = FormatAbility(attrData[0x2E]);
-                Attr_Vision.Text         = FormatAbility(attrData[0x17]);
+                Attr_Vision.Text         = "-";
                 Attr_WorkRate.Text       = FormatAbility(attrData[0x2F]);
 
                 // Physical (scaled):

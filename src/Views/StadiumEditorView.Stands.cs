@@ -566,7 +566,8 @@ public partial class StadiumEditorView : UserControl
             ChkPopupInUse.IsChecked = isInUse;
             ChkPopupSeated.IsChecked = isSeated;
 
-            if (TxtStandCapacity != null) TxtStandCapacity.Text = newCapacity.ToString("N0");
+            // The inspector box the user is typing in keeps its text, so its caret stays put.
+            if (TxtStandCapacity != null && !TxtStandCapacity.IsKeyboardFocusWithin) TxtStandCapacity.Text = newCapacity.ToString("N0");
             if (TxtStandAge != null) TxtStandAge.Text = newAge.ToString();
             if (TxtStandCondition != null) TxtStandCondition.Text = newCondition.ToString();
             if (ChkStandInUse != null) ChkStandInUse.IsChecked = isInUse;
